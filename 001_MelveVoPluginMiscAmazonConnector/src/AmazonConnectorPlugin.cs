@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using FikaAmazonAPI.Utils;
+
+using MelveVo.Plugin.Misc.AmazonConnector.Logger;
+
+using Nop.Core;
+using Nop.Core.Domain.Cms;
+using Nop.Core.Domain.ScheduleTasks;
+using Nop.Core.Infrastructure;
+using Nop.Services.Cms;
+using Nop.Services.Common;
+using Nop.Services.Configuration;
+using Nop.Services.Plugins;
+using Nop.Services.ScheduleTasks;
+using Nop.Web.Framework.Infrastructure;
+
+namespace MelveVo.Plugin.Misc.AmazonConnector
+{
+    /// <summary>
+    /// Amazon Plugin
+    /// </summary>
+    public class AmazonConnectorPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
+    {
+        private readonly IWebHelper _webHelper;
+
+        public AmazonConnectorPlugin(IWebHelper webHelper)
+        {
+            _webHelper = webHelper;
+        }
+
+        /// <summary>
+        /// Gets a configuration page URL
+        /// </summary>
+        public override string GetConfigurationPageUrl()
+        {
+            return _webHelper.GetStoreLocation() + "Admin/AmazonConnectorPluginConfiguration/Configure";
+        }
+
+        /// <summary>
+        /// Gets a list of available zones for showing the widget
+        /// </summary>
+        /// <returns>Widget zones</returns>
+        public Task<IList<string>> GetWidgetZonesAsync()
+        {
+            return Task.FromResult<IList<string>>(new List<string> { AdminWidgetZones.ProductDetailsBlock });
+        }
+
+
+        /// <summary>
+        /// Gets a name of a view component for displaying widget
+        /// </summary>
+        /// <param name="widgetZone">Name of the widget zone</param>
+        /// <returns>View component name</returns>
+        public string GetWidgetViewComponentName(string widgetZone)
+        {
+            return string.Concat(AmazonConnectorDefaults.SystemName, "_", "ProductViewAmazonWidget");
+        }
+
+
+        public bool HideInWidgetList => true;
+
+
+        /// <summary>
+        /// Install plugin
+        /// </summary>
+        public override async Task InstallAsync()
+        {
+            await InstallLocaleResources.InstallAsync();
+
+            var settingService = EngineContext.Current.Resolve<ISettingService>();
+            await settingService.SaveSettingAsync(new AmazonSettings
+            {
+                Enabled = true,
+                MarketPlaceIds = MarketPlace.US.ID,
+                SerialNumber = string.Empty,
+                showDebugInfo = false,
+                Version = 303,
+                VirtualEmailAddress = "store@YourStore.com",
+                NewProduct = NewProductAdjustment.CreateNew,
+                LastUpdated = DateTime.UtcNow
+            });
+
+
+            var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
+
+            //schedule task
+            var imporTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task1Type);
+            if (imporTask == null)
+            {
+                await scheduleTaskService.InsertTaskAsync(new ScheduleTask
+                {
+                    Name = "Amazon Sync",
+                    Seconds = 3600,
+                    Type = AmazonConnectorDefaults.Task1Type,
+                    Enabled = true,
+                    StopOnError = false,
+                });
+            }
+
+            //schedule task
+            var cleanTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task2Type);
+            if (cleanTask == null)
+            {
+                await scheduleTaskService.InsertTaskAsync(new ScheduleTask
+                {
+                    Name = "Amazon PII Cleanup",
+                    Seconds = 3600,
+                    Type = AmazonConnectorDefaults.Task2Type,
+                    Enabled = true,
+                    StopOnError = false,
+                });
+            }
+
+            //delete old task
+            var OldScheduleTask1 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
+            if (OldScheduleTask1 != null)
+            {
+                await scheduleTaskService.DeleteTaskAsync(OldScheduleTask1);
+            }
+
+            var OldScheduleTask2 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
+            if (OldScheduleTask2 != null)
+            {
+                await scheduleTaskService.DeleteTaskAsync(OldScheduleTask2);
+            }
+
+            //register
+            var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
+            if (!widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
+            {
+                widgetSettings.ActiveWidgetSystemNames.Add(PluginDescriptor.SystemName);
+                await settingService.SaveSettingAsync(widgetSettings);
+            }
+
+            await base.InstallAsync();
+        }
+
+        /// <summary>
+        /// Uninstall plugin
+        /// </summary>
+        public override async Task UninstallAsync()
+        {
+            //locales
+            await InstallLocaleResources.UnInstallAsync(AmazonConnectorDefaults.ResourceName);
+
+            var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
+
+            //schedule task - unregister
+            var remove1 = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task1Type);
+            if (remove1 != null)
+            {
+                await scheduleTaskService.DeleteTaskAsync(remove1);
+            }
+
+            //schedule task - unregister
+            var remove2 = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task2Type);
+            if (remove2 != null)
+            {
+                await scheduleTaskService.DeleteTaskAsync(remove2);
+            }
+
+            //schedule task - unregister
+            var remove3 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
+            if (remove3 != null)
+            {
+                await scheduleTaskService.DeleteTaskAsync(remove3);
+            }
+
+            var remove4 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
+            if (remove4 != null)
+            {
+                await scheduleTaskService.DeleteTaskAsync(remove4);
+            }
+
+
+            var settingService = EngineContext.Current.Resolve<ISettingService>();
+
+            //widget
+            var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
+            if (widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
+            {
+                widgetSettings.ActiveWidgetSystemNames.Remove(PluginDescriptor.SystemName);
+                await settingService.SaveSettingAsync(widgetSettings);
+            }
+
+            await settingService.DeleteSettingAsync<AmazonSettings>();
+            await base.UninstallAsync();
+        }
+
+        /// <summary>
+        /// Update plugin
+        /// </summary>
+        /// <param name="currentVersion">Current version of the plugin</param>
+        /// <param name="targetVersion">New version of the plugin</param>
+        public override async Task UpdateAsync(string currentVersion, string targetVersion)
+        {
+            var settingService = EngineContext.Current.Resolve<ISettingService>();
+            var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
+
+            var oldTask1 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
+            if (oldTask1 != null)
+            {
+                var newTask1 = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonConnectorTask).FullName);
+
+                if (newTask1 == null)
+                {
+                    oldTask1.Type = typeof(AmazonConnectorTask).FullName;
+                    await scheduleTaskService.UpdateTaskAsync(oldTask1);
+                }
+                else
+                {
+                    await scheduleTaskService.DeleteTaskAsync(oldTask1);
+                }
+            }
+
+            var oldTask2 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
+            if (oldTask2 != null)
+            {
+                var newTask2 = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonCleanUpTask).FullName);
+
+                if (newTask2 == null)
+                {
+                    oldTask2.Type = typeof(AmazonCleanUpTask).FullName;
+                    await scheduleTaskService.UpdateTaskAsync(oldTask2);
+                }
+                else
+                {
+                    await scheduleTaskService.DeleteTaskAsync(oldTask2);
+                }
+            }
+
+            var awsSettings = EngineContext.Current.Resolve<AmazonSettings>();
+            if (awsSettings.Version < 303)
+            {
+                awsSettings.Version = 303;
+                await settingService.SaveSettingAsync(awsSettings);
+
+                //locales
+                await InstallLocaleResources.UpdateAsync();
+
+                var scheduleTask = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonCleanUpTask).FullName);
+                if (scheduleTask == null)
+                {
+                    scheduleTask = new ScheduleTask
+                    {
+                        Name = "Amazon Sync",
+                        //each 1 hour
+                        Seconds = 3600,
+                        Type = typeof(AmazonCleanUpTask).FullName,
+                        Enabled = true,
+                        StopOnError = false,
+                    };
+                    await scheduleTaskService.InsertTaskAsync(scheduleTask);
+                }
+            }
+        }
+
+
+    }
+}

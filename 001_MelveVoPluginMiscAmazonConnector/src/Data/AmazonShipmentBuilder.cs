@@ -1,0 +1,24 @@
+using FluentMigrator.Builders.Create.Table;
+using MelveVo.Plugin.Misc.AmazonConnector.Domain;
+using Nop.Data.Extensions;
+using Nop.Data.Mapping.Builders;
+
+namespace MelveVo.Plugin.Misc.AmazonConnector.Data
+{
+    public class AmazonShipmentBuilder : NopEntityBuilder<AmazonShipment>
+    {
+        #region Methods
+
+        /// <summary>
+        /// Apply entity configuration
+        /// </summary>
+        /// <param name="table">Create table expression builder</param>
+        public override void MapEntity(CreateTableExpressionBuilder table)
+        {
+            table
+                .WithColumn(nameof(AmazonShipment.ShipmentId)).AsInt32().NotNullable();
+        }
+
+        #endregion
+    }
+}

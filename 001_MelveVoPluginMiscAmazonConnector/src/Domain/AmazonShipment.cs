@@ -1,0 +1,9 @@
+using Nop.Core;
+
+namespace MelveVo.Plugin.Misc.AmazonConnector.Domain
+{
+    public class AmazonShipment : BaseEntity
+    {
+        public int ShipmentId { get; set; }
+    }
+}
