@@ -36,7 +36,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
         /// </summary>
         public override string GetConfigurationPageUrl()
         {
-            return _webHelper.GetStoreLocation() + "Admin/AmazonConnectorPluginConfiguration/Configure";
+            return _webHelper.GetStoreLocation() + "Admin/AmazonSettings/Configure";
         }
 
         /// <summary>
@@ -114,6 +114,20 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
                 });
             }
 
+            //schedule task: upload of the queued products' prices and quantities
+            var priceQuantityTask = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName);
+            if (priceQuantityTask == null)
+            {
+                await scheduleTaskService.InsertTaskAsync(new ScheduleTask
+                {
+                    Name = "Amazon Price and Quantity Upload",
+                    Seconds = 3600,
+                    Type = typeof(AmazonPriceQuantityTask).FullName,
+                    Enabled = true,
+                    StopOnError = false,
+                });
+            }
+
             //delete old task
             var OldScheduleTask1 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
             if (OldScheduleTask1 != null)
@@ -173,6 +187,12 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             if (remove4 != null)
             {
                 await scheduleTaskService.DeleteTaskAsync(remove4);
+            }
+
+            var remove5 = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName);
+            if (remove5 != null)
+            {
+                await scheduleTaskService.DeleteTaskAsync(remove5);
             }
 
 

@@ -7,7 +7,6 @@ using Nop.Core.Infrastructure;
 using Nop.Services.Logging;
 using Nop.Services.Plugins;
 using Nop.Services.ScheduleTasks;
-using Nop.Services.Seo;
 using System;
 using System.Threading.Tasks;
 using MelveVo.Plugin.Misc.AmazonConnector.Logger;

@@ -79,7 +79,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
 
         private string GetResource(string key)
         {
-            return AmazonDefaults.SystemName + key + ".Fields";
+            return AmazonConnectorDefaults.SystemName + key + ".Fields";
         }
         private async Task PrepareToViewAsync()
         {
@@ -286,9 +286,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
             {
                 ScheduleTask scheduleTask = null;
                 if (taskid == 0)
-                    scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Misc.AmazonConnector.Services.ImportASINTask, AmazonConnector");
+                    scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName);
                 if (taskid == 1)
-                    scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Misc.AmazonConnector.Services.ImportOrderTask, AmazonConnector");
+                    scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task1Type);
 
                 if (scheduleTask == null)
                     throw new Exception("Schedule task cannot be loaded");

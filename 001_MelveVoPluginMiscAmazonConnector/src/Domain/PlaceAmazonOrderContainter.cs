@@ -1,6 +1,7 @@
 using FikaAmazonAPI.AmazonSpApiSDK.Models.Orders;
 using Nop.Core.Domain;
 using Nop.Core.Domain.Common;
+using Address = Nop.Core.Domain.Common.Address;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Shipping;

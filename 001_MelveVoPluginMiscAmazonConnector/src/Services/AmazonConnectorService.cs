@@ -8,7 +8,9 @@ using Nop.Core.Caching;
 using Nop.Core.Domain.Catalog;
 using Nop.Data;
 using Nop.Services.Catalog;
+using Nop.Services.Configuration;
 using Nop.Services.Logging;
+using Nop.Services.Stores;
 
 namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 {
@@ -23,6 +25,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
         private readonly IProductService _productService;
         private readonly IStaticCacheManager _staticCacheManager;
         private readonly ILogger _logger;
+        private readonly ISettingService _settingService;
+        private readonly IStoreService _storeService;
         
         /// <summary>
         /// Ctor
@@ -33,7 +37,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             IRepository<AmazonPII> amazonPIIMapRepository, 
             IProductService productService,
             IStaticCacheManager staticCacheManager,
-            ILogger logger)
+            ILogger logger,
+            ISettingService settingService,
+            IStoreService storeService)
         {
             _amazonASINMapRepository = amazonASINmaprepository;
             _amazonShipmentMapRepository = amazonShipmentMapRepository;
@@ -42,6 +48,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             _productService = productService;
             _staticCacheManager = staticCacheManager;
             _logger = logger;
+            _settingService = settingService;
+            _storeService = storeService;
         }
         #endregion
         #region AmazonCategoryMap methods
@@ -239,6 +247,20 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             if (amazonPII == null)
                 throw new ArgumentNullException(nameof(amazonPII));
             await _amazonPIIMapRepository.InsertAsync(amazonPII);
+        }
+
+        /// <summary>
+        /// Gets the distinct marketplace ids set in the stores' Amazon settings
+        /// </summary>
+        public virtual async Task<List<string>> GetAmazonSitesAsync()
+        {
+            var marketPlaceIds = new List<string>();
+            foreach (var store in await _storeService.GetAllStoresAsync())
+            {
+                marketPlaceIds.Add((await _settingService.LoadSettingAsync<AmazonSettings>(store.Id)).MarketPlaceIds);
+            }
+
+            return marketPlaceIds.Where(id => !string.IsNullOrWhiteSpace(id)).Distinct().ToList();
         }
     }
 }

@@ -50,7 +50,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                     sku = product.ManufacturerPartNumber;
                     break;
                 case ProductKey.ASIN:
-                    var asin = await _amazonASINService.GetAmazonASINByProductIdAsync(product.Id);
+                    var asin = await _amazonConnectorService.GetAmazonASINByProductIdAsync(product.Id);
                     if (asin != null)
                     {
                         sku = asin.ASIN;
@@ -75,15 +75,15 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 stringBuilder.AppendLine(string.Format(PriceInventoryTemplate, nl, sku, price, quantity));
             }
         }
-        if (_testOnly)
+        if (debugInfoEnabled)
         {
-            await UploadProductFeedJsonAsync(stringBuilder.ToString());
+            await LogMessageAsync(stringBuilder.ToString());
         }
         if (stringBuilder.Length == 0)
         {
             return true;
         }
-        _objectsJson = GetMarketplaceIds(amazonSettings);
-        return await UploadProductsToAmazonAsync(stringBuilder.ToString(), FeedType.POST_FLAT_FILE_LISTINGS_DATA, store);
+        _amazonConnection = GetAmazonConnection(amazonSettings);
+        return await SendData(stringBuilder.ToString(), store, FeedType.POST_FLAT_FILE_LISTINGS_DATA);
     }
 }

@@ -13,7 +13,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 address.PhoneNumber = "";
                 address.FirstName = "";
                 address.LastName = "";
-                await jr.UpdateAddressAsync(address);
+                await _addressService.UpdateAddressAsync(address);
             }
         }
 
@@ -33,11 +33,11 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 LastUpdatedAfter = new System.DateTime?(
                 System.TimeZoneInfo.ConvertTimeToUtc(utc))
             };
-            if (ac)
+            if (debugInfoEnabled)
                 log.AppendLine($"Receive orders after {utc}");
             if (amazonSettings.AccessPersonallyIdentifiableInformation)
             {
-                if (ac)
+                if (debugInfoEnabled)
                     log.AppendLine("Receive orders with Personally Identifiable Information");
                 parameter.IsNeedRestrictedDataToken = true;
 
@@ -55,14 +55,14 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 dataTokenRequest.restrictedResources = restrictedResourceList;
                 parameter.RestrictedDataTokenRequest = dataTokenRequest;
             }
-            else if (ac)
+            else if (debugInfoEnabled)
                 log.AppendLine("Do not request the Personally Identifiable Information");
             if (amazonSettings.UseSandbox)
                 ((FikaAmazonAPI.Search.ParameterBased)parameter).TestCase = FikaAmazonAPI.Utils.Constants.TestCase200;
             FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.OrderList orderList;
             try
             {
-                orderList = await af.Orders.GetOrdersAsync(parameter);
+                orderList = await _amazonConnection.Orders.GetOrdersAsync(parameter);
                 orders = orderList;
             }
             catch (FikaAmazonAPI.AmazonSpApiSDK.Models.Exceptions.AmazonException ex)
@@ -87,8 +87,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     log.AppendLine($"Amazon official order ID:{current.AmazonOrderId}, Order Channel:{current.OrderChannel}");
                 }
             }
-            if (ac)
-                await a(log.ToString());
+            if (debugInfoEnabled)
+                await LogMessageAsync(log.ToString());
             return new System.ValueTuple<
                 System.Collections.Generic.IList<FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.Order>,
                     bool>(orders, taskResult);

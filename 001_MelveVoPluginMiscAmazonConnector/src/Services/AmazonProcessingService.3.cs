@@ -18,8 +18,8 @@ public partial class AmazonProcessingService : IAmazonProcessingService
     {
         if (string.IsNullOrWhiteSpace(email)) return null;
 
-        if (_debugMode)
-            await AddDetailedLogAsync(
+        if (debugInfoEnabled)
+            await LogMessageAsync(
                 $"Looking up customer by '{email}'. If not found, a new customer will be inserted with StoreId '{storeId}'.");
 
         email = email.Trim();
@@ -131,7 +131,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
         {
             var orderLogs = new StringBuilder();
 
-            if (_debugMode)
+            if (debugInfoEnabled)
                 orderLogs.AppendLine(
                     $"Querying completed Amazon order IDs in Nop based upon recently received Amazon order IDs ( {string.Join(", ", amazonOrderIds)} ).");
 
@@ -150,7 +150,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 foreach (var orderNote in orderNotesQuery)
                 {
                     orderIdsTmp.Add(orderNote.OrderId,
-                        orderNote.Note.Replace("A case exists for amazon order id ", ""));
+                        orderNote.Note.Replace(AmazonOrderNotePrefix, ""));
                 }
 
                 if (orderIdsTmp.Any())
@@ -179,12 +179,12 @@ public partial class AmazonProcessingService : IAmazonProcessingService
             }
             catch (Exception ex)
             {
-                if (_debugMode) orderLogs.AppendLine($"       Error querying order IDs: {ex.Message}");
+                if (debugInfoEnabled) orderLogs.AppendLine($"       Error querying order IDs: {ex.Message}");
 
                 amazonOrders = new Dictionary<string, Order>();
             }
 
-            if (_debugMode)
+            if (debugInfoEnabled)
             {
                 orderLogs.AppendLine("  Matching recently received Amazon order IDs to Nop order IDs to help prevent duplicate orders in Nop.");
                 foreach (var anAmazonOrder in amazonOrders)
@@ -193,7 +193,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                         $"       Amazon order ID {anAmazonOrder.Key} converted to Nop Order ID {anAmazonOrder.Value.Id}.");
                 }
 
-                await AddDetailedLogAsync(orderLogs.ToString());
+                await LogMessageAsync(orderLogs.ToString());
             }
         }
 

@@ -3,27 +3,19 @@ using System.Threading.Tasks;
 using FikaAmazonAPI.AmazonSpApiSDK.Models.Orders;
 using MelveVo.Plugin.Misc.AmazonConnector.Domain;
 using MelveVo.Plugin.Misc.AmazonConnector.Extensions;
-using MelveVo.Plugin.Misc.AmazonConnector.Factories;
-using MelveVo.Plugin.Misc.AmazonConnector.Models.Order;
 using MelveVo.Plugin.Misc.AmazonConnector.Services;
-using MelveVo.Plugin.Misc.AmazonConnector.Services.Catalog;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Localization;
-using Nop.Core.Domain.Media;
 using Nop.Core.Domain.Orders;
-using Nop.Core.Domain.Seo;
-using Nop.Core.Http.Extensions;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
 using Nop.Services.Localization;
-using Nop.Services.Media;
 using Nop.Services.Orders;
-using Nop.Services.Seo;
 using System.Globalization;
 
 namespace MelveVo.Plugin.Misc.AmazonConnector.Services
@@ -49,11 +41,11 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             if (!string.IsNullOrWhiteSpace(asin))
             {
                 // find product by asin
-                var productByAsin = await _amazonASINService.GetProductByASINAsync(asin);
+                var productByAsin = await _amazonConnectorService.GetProductByASINAsync(asin);
                 if (productByAsin != null && !productByAsin.Deleted)
                 {
-                    if (_amazonSettings.EnableDebugLogging)
-                        await DebugAsync($"found product {amazonOrderItem.ASIN} by ASIN={productByAsin.Id}");
+                    if (debugInfoEnabled)
+                        await LogMessageAsync($"found product {amazonOrderItem.ASIN} by ASIN={productByAsin.Id}");
                     return (productByAsin, productAttributeCombination);
                 }
             }
@@ -67,19 +59,19 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 {
                     case ProductKey.Id:
                         var foundedByIdProduct = int.TryParse(sku, out int id) ? await _productService.GetProductByIdAsync(id) : null;
-                        if (IsValidProduct(foundedByIdProduct))
+                        if (IsProductWithValidType(foundedByIdProduct))
                         {
-                            if (_amazonSettings.EnableDebugLogging)
-                                await DebugAsync($"found product {sku} by ProductId={foundedByIdProduct.Id}");
+                            if (debugInfoEnabled)
+                                await LogMessageAsync($"found product {sku} by ProductId={foundedByIdProduct.Id}");
                             return (foundedByIdProduct, productAttributeCombination);
                         }
                         break;
                     case ProductKey.Sku:
                         var foundByskuProduct = await _productService.GetProductBySkuAsync(sku);
-                        if (IsValidProduct(foundByskuProduct))
+                        if (IsProductWithValidType(foundByskuProduct))
                         {
-                            if (_amazonSettings.EnableDebugLogging)
-                                await DebugAsync($"found product {amazonOrderItem.SellerSKU} by SKU={foundByskuProduct.Id}");
+                            if (debugInfoEnabled)
+                                await LogMessageAsync($"found product {amazonOrderItem.SellerSKU} by SKU={foundByskuProduct.Id}");
                             return (foundByskuProduct, productAttributeCombination);
                         }
 
@@ -89,20 +81,20 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         {
                             // found product
                             var foundProduct = await _productService.GetProductByIdAsync(productAttributeCombination.ProductId);
-                            if (IsValidProduct(foundProduct))
+                            if (IsProductWithValidType(foundProduct))
                             {
-                                if (_amazonSettings.EnableDebugLogging)
-                                    await DebugAsync($"found product {sku} by SKU attributes ProductId={foundProduct.Id}");
+                                if (debugInfoEnabled)
+                                    await LogMessageAsync($"found product {sku} by SKU attributes ProductId={foundProduct.Id}");
                                 return (foundProduct, productAttributeCombination);
                             }
                         }
                         break;
                     case ProductKey.ManufacturerPartNumber:
                         var foundedByMpnProduct = await _productService.GetProductByManufacturerPartNumberAsync(sku);
-                        if (IsValidProduct(foundedByMpnProduct))
+                        if (IsProductWithValidType(foundedByMpnProduct))
                         {
-                            if (_amazonSettings.EnableDebugLogging)
-                                await DebugAsync($"found product {sku} by MPN={foundedByMpnProduct.Id}");
+                            if (debugInfoEnabled)
+                                await LogMessageAsync($"found product {sku} by MPN={foundedByMpnProduct.Id}");
                             return (foundedByMpnProduct, productAttributeCombination);
                         }
 
@@ -112,20 +104,20 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         {
                             // found product
                             var foundProduct = await _productService.GetProductByIdAsync(productAttributeCombination.ProductId);
-                            if (IsValidProduct(foundProduct))
+                            if (IsProductWithValidType(foundProduct))
                             {
-                                if (_amazonSettings.EnableDebugLogging)
-                                    await DebugAsync($"found product {sku} by MPN attributes ProductId={foundProduct.Id}");
+                                if (debugInfoEnabled)
+                                    await LogMessageAsync($"found product {sku} by MPN attributes ProductId={foundProduct.Id}");
                                 return (foundProduct, productAttributeCombination);
                             }
                         }
                         break;
                     case ProductKey.Gtin:
                         var foundedByGtinProduct = await _productService.GetProductByGtinAsync(sku);
-                        if (IsValidProduct(foundedByGtinProduct))
+                        if (IsProductWithValidType(foundedByGtinProduct))
                         {
-                            if (_amazonSettings.EnableDebugLogging)
-                                await DebugAsync($"found product {sku} by GTIN={foundedByGtinProduct.Id}");
+                            if (debugInfoEnabled)
+                                await LogMessageAsync($"found product {sku} by GTIN={foundedByGtinProduct.Id}");
                             return (foundedByGtinProduct, productAttributeCombination);
                         }
 
@@ -135,10 +127,10 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         {
                             // found product
                             var foundProduct = await _productService.GetProductByIdAsync(productAttributeCombination.ProductId);
-                            if (IsValidProduct(foundProduct))
+                            if (IsProductWithValidType(foundProduct))
                             {
-                                if (_amazonSettings.EnableDebugLogging)
-                                    await DebugAsync($"found product {sku} by GTIN attributes ProductId={foundProduct.Id}");
+                                if (debugInfoEnabled)
+                                    await LogMessageAsync($"found product {sku} by GTIN attributes ProductId={foundProduct.Id}");
                                 return (foundProduct, productAttributeCombination);
                             }
                         }
@@ -164,17 +156,17 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 virtualName = "One virtual product";
                 price = 0;
                 // found product
-                var foundProduct = await _amazonASINService.GetProductByASINAsync(asin);
+                var foundProduct = await _amazonConnectorService.GetProductByASINAsync(asin);
                 if (foundProduct != null)
                 {
-                    if (_amazonSettings.EnableDebugLogging)
-                        await DebugAsync($"found virtual product by {amazonOrderItem.ASIN} with <ProductId={foundProduct.Id}>");
+                    if (debugInfoEnabled)
+                        await LogMessageAsync($"found virtual product by {amazonOrderItem.ASIN} with <ProductId={foundProduct.Id}>");
                     return (foundProduct, productAttributeCombination);
                 }
             }
 
-            if (_amazonSettings.EnableDebugLogging)
-                await DebugAsync($"trying insert virtual product ASIN={asin}, SKU={sku}, price={price}");
+            if (debugInfoEnabled)
+                await LogMessageAsync($"trying insert virtual product ASIN={asin}, SKU={sku}, price={price}");
 
             Product product = new Product
             {
@@ -193,8 +185,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             await _productService.InsertProductAsync(product);
 
-            if (_amazonSettings.EnableDebugLogging)
-                await DebugAsync($"inserted product Id={product.Id}");
+            if (debugInfoEnabled)
+                await LogMessageAsync($"inserted product Id={product.Id}");
 
             await _productService.UpdateHasTierPricesPropertyAsync(product);
             await _productService.UpdateHasDiscountsAppliedAsync(product);
@@ -207,9 +199,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     ASIN = asin,
                     ProductId = product.Id
                 };
-                await _amazonASINService.InsertAmazonASINAsync(virtualAsin);
-                if (_amazonSettings.EnableDebugLogging)
-                    await DebugAsync($"inserted ASIN Id = {asin} with ProductId = {product.Id}");
+                await _amazonConnectorService.InsertAmazonASINAsync(virtualAsin);
+                if (debugInfoEnabled)
+                    await LogMessageAsync($"inserted ASIN Id = {asin} with ProductId = {product.Id}");
             }
 
             return (product, productAttributeCombination);

@@ -24,7 +24,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             try
             {
-                items = await _fikaAmazonApiAsync.Orders.GetOrderItemsAsync(amazonOrderId);
+                items = await _amazonConnection.Orders.GetOrderItemsAsync(amazonOrderId);
             }
             catch (Exception ex)
             {
@@ -43,7 +43,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             }
 
             //log        
-            if (_verboseLogging)
+            if (debugInfoEnabled)
                 await LogMessageAsync(sb.ToString());
 
             return (items, error);
@@ -55,8 +55,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
         private async Task LogMessageAsync(string message)
         {
-            if (_verboseLogging)
-                await _logger.LogMessageAsync(message);
+            if (debugInfoEnabled)
+                await _zendatraLogger.LogAsync(message);
         }
 
         #endregion

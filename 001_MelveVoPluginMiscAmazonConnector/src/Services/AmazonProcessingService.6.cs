@@ -79,7 +79,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     }
                 }
 
-                if (_activityLog)
+                if (debugInfoEnabled)
                 {
                     var sb = new StringBuilder();
                     sb.AppendLine($"Processing order shipping address details:");
@@ -96,7 +96,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     sb.AppendLine($"State or region: {processAmazonRequest.AmazonOrder.ShippingAddress.StateOrRegion}");
                     sb.AppendLine($"Json: {processAmazonRequest.AmazonOrder.ShippingAddress.ToJson()}");
 
-                    await LogInformationAsync(sb.ToString());
+                    await LogMessageAsync(sb.ToString());
                 }
 
                 var firstName = "";
@@ -153,9 +153,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             order.CheckoutAttributesXml = string.Empty;
             order.CheckoutAttributeDescription = string.Empty;
 
-            (order.OrderItems, order.Error) = await GetOrderItemsAsync(processAmazonRequest.AmazonOrderId);
+            (order.OrderItems, order.Error) = await FetchOrderItemsAsync(processAmazonRequest.AmazonOrderId);
 
-            if (_activityLog)
+            if (debugInfoEnabled)
             {
                 var sb = new StringBuilder();
                 sb.AppendLine($"Order {processAmazonRequest.AmazonOrderId} items processing:");
@@ -176,7 +176,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     sb.AppendLine($"  Json: {item.ToJson()}");
                 }
 
-                await LogInformationAsync(sb.ToString());
+                await LogMessageAsync(sb.ToString());
             }
 
             #endregion
@@ -193,12 +193,12 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             foreach (var orderItem in order.OrderItems)
             {
-                var itemSubTotals = GetOrderItemSubTotal(orderItem);
+                (decimal InclTax, decimal ExclTax) itemSubTotals = GetItemPrice(orderItem);
 
                 orderSubTotalInclTax += itemSubTotals.InclTax;
                 orderSubTotalExclTax += itemSubTotals.ExclTax;
 
-                var itemShipTotals = GetOrderItemShippingTotal(orderItem);
+                (decimal InclTax, decimal ExclTax) itemShipTotals = GetShippingPrice(orderItem);
                 
                 orderShippingTotalInclTax += itemShipTotals.InclTax;
                 orderShippingTotalExclTax += itemShipTotals.ExclTax;
@@ -245,7 +245,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 order.ShippingRateComputationMethodSystemName = AmazonConnectorDefaults.SystemName;
             }
 
-            var shippingStatus = GetShipmentDetails(processAmazonRequest.AmazonOrder).Item3;
+            var shippingStatus = GetOrderStatuses(processAmazonRequest.AmazonOrder).Item3;
 
             order.ShippingStatus = shippingStatus;
 

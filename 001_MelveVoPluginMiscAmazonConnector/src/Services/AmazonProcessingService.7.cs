@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Text;
 using FikaAmazonAPI;
 using MelveVo.Plugin.Misc.AmazonConnector.Domain;
-using MelveVo.Plugin.Misc.AmazonConnector.Domain.Responses;
 using Microsoft.AspNetCore.Http;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
@@ -12,12 +11,10 @@ using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Stores;
-using Nop.Services.Attributes;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
-using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Orders;
@@ -34,14 +31,14 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             var settings = await _settingService.LoadSettingAsync<AmazonSettings>(store.Id);
 
-            if (!ValidateSettings(settings)) return true;
+            if (!GetAmazonSettings(settings)) return true;
 
             var utcNow = DateTime.UtcNow;
             var diff = (utcNow - settings.LastUpdated).Days;
 
             if (diff < 0 || diff > 80) settings.LastUpdated = utcNow;
 
-            if (AllowLogging) await InsertLogAsync($"Processing Orders: Store ID: {store.Id}, LastDatetimeUtc: {settings.LastUpdated}.");
+            if (debugInfoEnabled) await LogMessageAsync($"Processing Orders: Store ID: {store.Id}, LastDatetimeUtc: {settings.LastUpdated}.");
 
             _amazonConnection = GetAmazonConnection(settings);
 
@@ -49,14 +46,14 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             if (failed)
             {
-                if (AllowLogging) await InsertLogAsync("Unable to retrieve amazon orders.");
+                if (debugInfoEnabled) await LogMessageAsync("Unable to retrieve amazon orders.");
 
                 await _logger.WarningAsync("Unable to retrieve amazon orders.");
 
                 return false;
             }
 
-            var amazonOrders = await GetExistingAmazonOrdersAsync(orders.Select(a => a.AmazonOrderId).ToList());
+            var amazonOrders = await GetOrdersByAmazonOrderIdsAsync(orders.Select(a => a.AmazonOrderId).ToList());
 
             foreach (var amazonOrder in orders)
             {
@@ -64,13 +61,13 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                 if (amazonOrder.OrderStatus == AmazonOrder.OrderStatusEnum.Pending || amazonOrder.OrderStatus == AmazonOrder.OrderStatusEnum.PendingAvailability || amazonOrder.OrderStatus == AmazonOrder.OrderStatusEnum.Canceled)
                 {
-                    await InsertLogAsync($"Order ID {amazonOrder.AmazonOrderId} is {amazonOrder.OrderStatus}.");
+                    await LogMessageAsync($"Order ID {amazonOrder.AmazonOrderId} is {amazonOrder.OrderStatus}.");
 
                     continue;
                 }
 
 
-                if (AllowLogging)
+                if (debugInfoEnabled)
                 {
                     var orderLog = new StringBuilder();
 
@@ -86,11 +83,11 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     orderLog.AppendLine($"Amazon Order: {amazonOrder.ToJson()}");
                     orderLog.AppendLine("============================");
 
-                    await InsertLogAsync(orderLog.ToString());
+                    await LogMessageAsync(orderLog.ToString());
                 }
 
                 //convert order status
-                (var orderStatus, var paymentStatus, var shippingStatus) = ConvertAmazonStatus(amazonOrder);
+                (var orderStatus, var paymentStatus, var shippingStatus) = GetOrderStatuses(amazonOrder);
 
                 //try to find existing order
                 Order? workingOrder = null;
@@ -100,7 +97,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 //if order was found, attempt to update status if needed
                 if (workingOrder != null)
                 {
-                    if (AllowLogging) await InsertLogAsync($"Order found in nopCommerce.");
+                    if (debugInfoEnabled) await LogMessageAsync($"Order found in nopCommerce.");
 
                     //if status is unchanged then continue
                     if (workingOrder.OrderStatus == orderStatus
@@ -110,7 +107,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         continue;
                     }
 
-                    if (AllowLogging)
+                    if (debugInfoEnabled)
                     {
                         var orderLog = new StringBuilder();
 
@@ -118,7 +115,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         orderLog.AppendLine($"Old shipping status: {workingOrder.ShippingStatus} New order status {shippingStatus}");
                         orderLog.AppendLine($"Old payment status: {workingOrder.PaymentStatus} New order status {paymentStatus}");
 
-                        await InsertLogAsync(orderLog.ToString());
+                        await LogMessageAsync(orderLog.ToString());
                     }
 
                     var cancelOrder = false;
@@ -156,7 +153,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                     await _orderService.UpdateOrderAsync(workingOrder);
 
-                    if ((captureOrder || cancelOrder) && _useSandbox)
+                    if ((captureOrder || cancelOrder) && settings.UseSandbox)
                     {
                         await _genericAttributeService.SaveAttributeAsync(workingOrder, CAPTURE_ORDER_ATTRIBUTE_NAME, true);
                     }
@@ -171,17 +168,17 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 }
 
                 //get nop customer based on email
-                if (AllowLogging) await InsertLogAsync($"Attempt to lookup customer with buyer email.");
+                if (debugInfoEnabled) await LogMessageAsync($"Attempt to lookup customer with buyer email.");
 
                 var emailAddress = string.IsNullOrEmpty(settings.VirtualEmailAddress) ? "no_email_specified" : settings.VirtualEmailAddress.Trim();
 
-                if (AllowLogging) await InsertLogAsync($"Using email address {emailAddress}");
+                if (debugInfoEnabled) await LogMessageAsync($"Using email address {emailAddress}");
 
                 Nop.Core.Domain.Customers.Customer? nopCustomer;
 
                 if (settings.UseOneCustomerForAllOrders)
                 {
-                    nopCustomer = await GetCustomerByEmailAsync(emailAddress, store.Id);
+                    nopCustomer = await GetOrCreateCustomerByEmailAsync(emailAddress, store.Id);
                 }
                 else
                 {
@@ -189,7 +186,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         null :
                         await _customerService.GetCustomerByEmailAsync(amazonOrder.BuyerInfo.BuyerEmail.Trim());
 
-                    if (nopCustomer == null) nopCustomer = await GetCustomerByEmailAsync(emailAddress, store.Id);  
+                    if (nopCustomer == null) nopCustomer = await GetOrCreateCustomerByEmailAsync(emailAddress, store.Id);  
                 }
                
                 //no customer found, skip import
@@ -198,7 +195,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     continue;
                 }
 
-                if (AllowLogging) await InsertLogAsync($"Found Matching Customer: {nopCustomer.Id}");
+                if (debugInfoEnabled) await LogMessageAsync($"Found Matching Customer: {nopCustomer.Id}");
 
                 //place amazon order using nop logic
                 var request = new ProcessAmazonRequest();
@@ -216,25 +213,25 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                 if (res.Error)
                 {
-                    if (AllowLogging) await InsertLogAsync("Error create order.");
+                    if (debugInfoEnabled) await LogMessageAsync("Error create order.");
 
                     await _logger.WarningAsync("Error create order.");
 
                     return false;
                 }
 
-                if (AllowLogging) await InsertLogAsync("Begin processing new order...");
+                if (debugInfoEnabled) await LogMessageAsync("Begin processing new order...");
 
                 if (res.BillingAddress == null || res.ShippingAddress == null)
                 {
-                    if (AllowLogging) await InsertLogAsync($"Billing or Shipping address is null, skipping.");
+                    if (debugInfoEnabled) await LogMessageAsync($"Billing or Shipping address is null, skipping.");
 
                     continue;
                 }
 
                 if (!res.OrderItems.Any())
                 {
-                    if (AllowLogging) await InsertLogAsync($"No line items, skipping.");
+                    if (debugInfoEnabled) await LogMessageAsync($"No line items, skipping.");
 
                     continue;
                 }
@@ -294,7 +291,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     CustomOrderNumber = string.Empty
                 };
 
-                if (AllowLogging)
+                if (debugInfoEnabled)
                 {
                     var orderLog = new StringBuilder();
 
@@ -334,18 +331,18 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     orderLog.AppendLine($"ShippingRateComputationMethodSystemName {order.ShippingRateComputationMethodSystemName}");
                     orderLog.AppendLine($"CreatedOnUtc {order.CreatedOnUtc}");
 
-                    await InsertLogAsync(orderLog.ToString());
+                    await LogMessageAsync(orderLog.ToString());
                 }
 
                 await _orderService.InsertOrderAsync(order);
 
                 //set a friendlier order number if possible
-                order.CustomOrderNumber = _orderProcessingService.GenerateOrderCustomNumber(order);
+                order.CustomOrderNumber = _customNumberFormatter.GenerateOrderCustomNumber(order);
                 await _orderService.UpdateOrderAsync(order);
 
                 if (settings.AccessPersonallyIdentifiableInformation)
                 {
-                    await _amazonPiiRepository.InsertAmazonPIIAsync(new AmazonPII
+                    await _amazonConnectorService.InsertAmazonPIIAsync(new AmazonPII
                     {
                         OrderId = order.Id,
                         CreatedOnUtc = DateTime.UtcNow
@@ -355,26 +352,26 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 //add products and stock adjustments
                 if (!settings.NotImportProducts)
                 {
-                    if (AllowLogging) await InsertLogAsync($"Processing Order Items...");
+                    if (debugInfoEnabled) await LogMessageAsync($"Processing Order Items...");
 
                     foreach (var item in res.OrderItems)
                     {
-                        if (AllowLogging) await InsertLogAsync($"Processing Order Item: {item.ASIN}...");
+                        if (debugInfoEnabled) await LogMessageAsync($"Processing Order Item: {item.ASIN}...");
 
                         //try to find matching product
                         Product? product;
                         ProductAttributeCombination? productAttributeCombination;
 
-                        (product, productAttributeCombination) = await GetMatchingProduct(item, settings);
+                        (product, productAttributeCombination) = await FindProductOrAttributeCombinationAsync(item, settings);
 
                         if (product == null) continue;
 
                         var unitPriceInclTax = decimal.Zero;
                         var unitPriceExclTax = decimal.Zero;
 
-                        var (totalPriceInclTax, totalPriceExclTax) = CalculateTotalPrice(item);
+                        var (totalPriceInclTax, totalPriceExclTax) = GetItemPrice(item);
 
-                        var (totalDiscountAmountInclTax, totalDiscountAmountExclTax) = CalculateTotalDiscountAmount(item);
+                        var (totalDiscountAmountInclTax, totalDiscountAmountExclTax) = GetPromotionDiscount(item);
 
                         var qty = item.QuantityOrdered ?? 1;
 
@@ -425,7 +422,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     }
                 }
 
-                if (AllowLogging) await InsertLogAsync($"Inserting Order Note..(attach amazon id): {order.Id}");
+                if (debugInfoEnabled) await LogMessageAsync($"Inserting Order Note..(attach amazon id): {order.Id}");
 
                 await _orderService.InsertOrderNoteAsync(new Nop.Core.Domain.Orders.OrderNote
                 {
@@ -436,7 +433,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 });
 
 
-                if (AllowLogging) await InsertLogAsync($"Order was successfully imported with new ID: {order.Id}");
+                if (debugInfoEnabled) await LogMessageAsync($"Order was successfully imported with new ID: {order.Id}");
 
                 try
                 {
@@ -453,13 +450,13 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 {
                     await _logger.ErrorAsync(ex.Message, ex);
 
-                    if (AllowLogging) await InsertLogAsync($"{order.Id} processing error: {ex.Message} / {ex.StackTrace}");
+                    if (debugInfoEnabled) await LogMessageAsync($"{order.Id} processing error: {ex.Message} / {ex.StackTrace}");
                 }
 
                 //don't queue capture for 7 or more days old
                 var daysDiff = (DateTime.UtcNow - order.CreatedOnUtc).TotalDays;
 
-                if (daysDiff < 7 && _useSandbox && paymentStatus == PaymentStatus.Paid)
+                if (daysDiff < 7 && settings.UseSandbox && paymentStatus == PaymentStatus.Paid)
                 {
                     await _genericAttributeService.SaveAttributeAsync(order, CAPTURE_ORDER_ATTRIBUTE_NAME, true);
                 }

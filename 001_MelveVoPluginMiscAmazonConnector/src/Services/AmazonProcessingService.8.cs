@@ -18,13 +18,13 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 return false;
 
             var amazonSettings = await _settingService.LoadSettingAsync<AmazonSettings>(store.Id);
-            if (!EnableProcessing(amazonSettings))
+            if (!GetAmazonSettings(amazonSettings))
                 return true;
 
             if (!amazonSettings.SendTrackNumber)
                 return true;
 
-            var amazonShipments = await _amazonService.GetAmazonShipmentsAsync();
+            var amazonShipments = await _amazonConnectorService.GetAmazonShipmentsAsync();
             if (!amazonShipments.Any())
                 return true;
 
@@ -42,7 +42,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             if (daysDifference is < 0 or > 80)
                 amazonSettings.LastUpdated = currentTime;
 
-            if (_debugLog)
+            if (debugInfoEnabled)
             {
                 await _logger.InsertLogAsync(Nop.Core.Domain.Logging.LogLevel.Information, $"InsertTracks storeId:{store.Id} lastupdated:{amazonSettings.LastUpdated} shipmentIds:{string.Join(",", shipmentIds)}");
             }
@@ -50,14 +50,14 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             var shipments = await _shipmentService.GetShipmentsByIdsAsync(shipmentIds.ToArray());
             if (shipments.Count == 0)
             {
-                if (_debugLog)
+                if (debugInfoEnabled)
                 {
                     await _logger.InsertLogAsync(Nop.Core.Domain.Logging.LogLevel.Information, "Not found shipments to process!");
                 }
 
                 foreach (var shipment in amazonShipments)
                 {
-                    await _amazonService.DeleteAmazonShipmentAsync(shipment);
+                    await _amazonConnectorService.DeleteAmazonShipmentAsync(shipment);
                 }
 
                 return true;
@@ -79,11 +79,11 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     continue;
 
                 var orderNotes = await _orderService.GetOrderNotesByOrderIdAsync(order.Id, false);
-                var orderNote = orderNotes.FirstOrDefault(n => n.Note.Contains("Amazon Order #"));
+                var orderNote = orderNotes.FirstOrDefault(n => n.Note.StartsWith(AmazonOrderNotePrefix));
                 if (orderNote == null)
                     continue;
 
-                var amazonOrderId = orderNote.Note[14..];
+                var amazonOrderId = orderNote.Note[AmazonOrderNotePrefix.Length..];
                 if (string.IsNullOrWhiteSpace(amazonOrderId))
                     continue;
 
@@ -117,7 +117,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     fileOrders.Add(order);
             }
 
-            if (_debugLog)
+            if (debugInfoEnabled)
             {
                 await _logger.InsertLogAsync(Nop.Core.Domain.Logging.LogLevel.Information, flatfilesource.ToString());
             }
@@ -126,7 +126,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 return true;
 
             _amazonConnection = GetAmazonConnection(amazonSettings);
-            if (!await SendFileAsync(flatfilesource.ToString(), Constants.FeedType.POST_FLAT_FILE_FULFILLMENT_DATA, store))
+            if (!await UploadShipmentStatusAsync(flatfilesource.ToString(), FikaAmazonAPI.Utils.Constants.FeedType.POST_FLAT_FILE_FULFILLMENT_DATA, store))
                 return false;
 
             foreach (var order in fileOrders)
@@ -147,7 +147,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     && shipment.CreatedOnUtc.AddDays(10) > DateTime.UtcNow
                     && (shipment.ShippedDateUtc == null || string.IsNullOrWhiteSpace(shipment.TrackingNumber)))
                     continue;
-                await _amazonService.DeleteAmazonShipmentAsync(amazonShipment);
+                await _amazonConnectorService.DeleteAmazonShipmentAsync(amazonShipment);
             }
 
             return true;

@@ -1,11 +1,6 @@
 using MelveVo.Plugin.Misc.AmazonConnector.Domain;
-using MelveVo.Plugin.Misc.AmazonConnector.Infrastructure;
 using MelveVo.Plugin.Misc.AmazonConnector.Logger;
-using MelveVo.Plugin.Misc.AmazonConnector.Models.Amazon;
-using MelveVo.Plugin.Misc.AmazonConnector.Services.Interfaces;
 using FikaAmazonAPI;
-using FikaAmazonAPI.AmazonSpApiSDK.Models.Feeds;
-using FikaAmazonAPI.AmazonSpApiSDK.Models.ProductPricing;
 using FikaAmazonAPI.Utils;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Nop.Core;
@@ -19,7 +14,6 @@ using Nop.Services.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Directory;
-using Nop.Services.Helpers;
 using Nop.Services.Logging;
 using Nop.Services.Orders;
 using Nop.Services.Plugins;
@@ -42,8 +36,8 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 _fileProvider.CreateDirectory(dir);
             await File.WriteAllTextAsync(localfilePath, flatfilesource);
             var submitResult =
-                await _mwsClient.Feed.SubmitFeedAsync(localfilePath, feedType);
-            if (_debug)
+                await _amazonConnection.Feed.SubmitFeedAsync(localfilePath, feedType);
+            if (debugInfoEnabled)
             {
                 var sb = new StringBuilder();
                 sb.AppendLine("Store product inventory send to Ametys");
@@ -57,10 +51,10 @@ public partial class AmazonProcessingService : IAmazonProcessingService
         catch (Exception exc)
         {
             await _logger.ErrorAsync(string.Format("Stock Sending"), exc);
-            if (_debug)
+            if (debugInfoEnabled)
             {
                 var msg = string.Format("Problems appeared while Sending {0} Stocks", exc.Message);
-                await SaveLogAction(msg);
+                await LogMessageAsync(msg);
             }
             return false;
         }
@@ -82,25 +76,25 @@ public partial class AmazonProcessingService : IAmazonProcessingService
 
         foreach (var store in (await _storeService.GetAllStoresAsync()))
         {
-            if (_debug)
-                await SaveLogAction($"Process stock Store_{store.Name}.");
+            if (debugInfoEnabled)
+                await LogMessageAsync($"Process stock Store_{store.Name}.");
 
-            var isUpdated = await ProcessAccessTokenAsync(store);
-            if (_debug)
-                await SaveLogAction($"Is_Store_{store.Name}_AccessTokenUpdated: {isUpdated}");
+            var isUpdated = await ProcessOrdersAsync(store);
+            if (debugInfoEnabled)
+                await LogMessageAsync($"Is_Store_{store.Name}_AccessTokenUpdated: {isUpdated}");
 
             if (!isUpdated)
                 isAccessTokenUpdated = false;
 
             if (amazonSettings.SendTrackNumber)
             {
-                if (_debug)
-                    await SaveLogAction($"Store_{store.Name}.SendTrackNumber");
+                if (debugInfoEnabled)
+                    await LogMessageAsync($"Store_{store.Name}.SendTrackNumber");
 
-                var isTrackUpdated = await ProcessTrackerNumberAsync(store);
+                var isTrackUpdated = await InsertTracksAndSendAmazonServiceAsync(store);
 
-                if (_debug)
-                    await SaveLogAction($"Is_Store_{store.Name}_TrackNumberUpdated: {isTrackUpdated}");
+                if (debugInfoEnabled)
+                    await LogMessageAsync($"Is_Store_{store.Name}_TrackNumberUpdated: {isTrackUpdated}");
 
                 if (!isTrackUpdated) isAccessTokenUpdated = false;
             }

@@ -11,7 +11,6 @@ using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
-using Nop.Core.Domain.Security;
 using Nop.Core.Domain.Shipping;
 using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Tax;
@@ -50,6 +49,15 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
         const string AmazonRetryQueueName = "ShippingEasy.Queue";
         const int PiiRetentionDays = 7;
         const int ErrorCleanUpDays = 30;
+        const string AmazonOrderNotePrefix = "Amazon Order ID: ";
+        const string CAPTURE_ORDER_ATTRIBUTE_NAME = "AmazonConnector.CaptureOrder";
+        const string AMAZON_PAYMENT_METHOD = "Amazon";
+
+        // Price/quantity flat file: two descriptor lines, the column header, then one tab-delimited row per product.
+        const string EncodingType = "Encoding=UTF-8";
+        const string MessageType = "TemplateType=PriceInventory";
+        const string Header = "sku\tprice\tquantity";
+        const string PriceInventoryTemplate = "{1}\t{2}\t{3}";
 
         #endregion
 
@@ -454,7 +462,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 }
             }
 
-            if (amazonSettings.AllowProductSearchBySKU == false)
+            if (amazonSettings.ProductKey != ProductKey.Sku)
             {
                 return (Product, Combination);
             }
@@ -572,6 +580,43 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             return true;
         }
 
+        private async Task<IList<AmazonToNopOrder>> GetOrdersAsync(Store store, int orderStatus, DateTime createdBeforeUtc, bool onlyAmazonOrders)
+        {
+            return (await _orderService.SearchOrdersAsync(storeId: store.Id))
+                .Where(o => (int)o.OrderStatus == orderStatus && o.CreatedOnUtc < createdBeforeUtc)
+                .Where(o => o.AmazonOrderStatus != Constants.InternalOrderStatus.CANCELLED)
+                .Where(o => !onlyAmazonOrders || !string.IsNullOrEmpty(o.AmazonOrderId))
+                .Select(o => new AmazonToNopOrder { OrderId = o.Id, AmazonOrderId = o.AmazonOrderId })
+                .ToList();
+        }
+
+        private async Task<IList<AmazonOrder>> GetOrderAsync(Store store, string amazonOrderId)
+        {
+            var amazonSettings = await _settingService.LoadSettingAsync<AmazonSettings>(store.Id);
+            if (!GetAmazonSettings(amazonSettings))
+            {
+                return new List<AmazonOrder>();
+            }
+
+            _amazonConnection = GetAmazonConnection(amazonSettings);
+            var (orders, _) = await GetAmazonOrdersAsync(amazonSettings);
+            return orders.Where(o => o.AmazonOrderId == amazonOrderId).ToList();
+        }
+
+        private async Task<bool> ProcessOrderAsync(Nop.Core.Domain.Orders.Order order, IList<AmazonOrder> amazonOrders, bool retryMode)
+        {
+            var amazonOrder = amazonOrders.FirstOrDefault(o => o.AmazonOrderId == order.AmazonOrderId);
+            if (amazonOrder is null)
+            {
+                return false;
+            }
+
+            (order.OrderStatus, order.PaymentStatus, order.ShippingStatus) = GetOrderStatuses(amazonOrder);
+            order.AmazonOrderStatus = amazonOrder.OrderStatus.ToString();
+            await _orderService.UpdateOrderAsync(order);
+            return true;
+        }
+
         private bool IsTaxCollectedByMarketplace(AmazonOrderItem amazonOrderItem)
         {
             if (amazonOrderItem.TaxCollection is not null)
@@ -623,7 +668,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
         private async Task<PlaceAmazonOrderContainter> PlaceOrderAsync(ProcessAmazonRequest processAmazonRequest)
         {
-            return await PlaceAmazonOrderHelper.PlaceAmazonOrderAsync(processAmazonRequest, _languageService, _storeService, _customerService, _settingService, _productAttributeService, _productAttributeFormatter, _priceCalculationService, _localizationService, _productService, _checkoutAttributeParser, _orderProcessingService, _workContext, _shoppingCartService, _orderService, _genericAttributeService, _addressService, _countryService, _stateProvinceService, _paymentService, _currencyService);
+            return await PrepareOrderDetailsAsync(processAmazonRequest);
         }
 
         #endregion
@@ -638,7 +683,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             try
             {
-                resultOrders = await SyncOrdersAsync();
+                await DoWork();
+                resultOrders = true;
             }
             catch (Exception ex)
             {
@@ -709,7 +755,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         await DebugInfoLog(string.Format("Upload PriceQuantityAsync Job Starting for {0}", store.Name));
                     }
 
-                    var resultPerStore = await UploadPriceOrQuantityAsync(products, amazonSettings, store);
+                    var resultPerStore = await UploadProductsToAmazonAsync(products, amazonSettings, store);
 
                     if (debugInfoEnabled)
                     {
@@ -749,11 +795,11 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 {
                     var billingAddress = await _addressService.GetAddressByIdAsync(order.BillingAddressId);
 
-                    await DeletePIIFromAddressAsync(billingAddress);
+                    await ClearAddressAsync(billingAddress);
 
                     var shippingAddress = await _addressService.GetAddressByIdAsync(order.ShippingAddressId.GetValueOrDefault());
 
-                    await DeletePIIFromAddressAsync(shippingAddress);
+                    await ClearAddressAsync(shippingAddress);
                 }
 
                 await _amazonConnectorService.DeleteAmazonPIIAsync(amazonPII);

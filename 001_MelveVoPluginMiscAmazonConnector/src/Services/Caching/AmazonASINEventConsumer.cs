@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.AmazonConnector.Domain;
+using MelveVo.Plugin.Misc.AmazonConnector.Infrastructure.Cache;
 using Nop.Core.Caching;
 using Nop.Services.Caching;
 
@@ -15,6 +16,6 @@ public class AmazonASINEventConsumer : CacheEventConsumer<AmazonASIN>
     /// <param name="entity">The Amazon ASIN entity for which to clear the cache.</param>
     protected override async Task ClearCacheAsync(AmazonASIN entity)
     {
-        await RemoveByPrefixAsync(AmazonService.ASINListPrefixCacheKey);
+        await RemoveByPrefixAsync(ModelCacheEventConsumer.Amazon_ASIN_Pattern_PrefixCacheKey);
     }
 }
