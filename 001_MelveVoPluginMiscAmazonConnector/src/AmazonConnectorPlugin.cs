@@ -114,19 +114,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
                 });
             }
 
-            //schedule task: upload of the queued products' prices and quantities
-            var priceQuantityTask = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName);
-            if (priceQuantityTask == null)
-            {
-                await scheduleTaskService.InsertTaskAsync(new ScheduleTask
-                {
-                    Name = "Amazon Price and Quantity Upload",
-                    Seconds = 3600,
-                    Type = typeof(AmazonPriceQuantityTask).FullName,
-                    Enabled = true,
-                    StopOnError = false,
-                });
-            }
+            await InsertPriceQuantityTaskAsync(scheduleTaskService);
 
             //delete old task
             var OldScheduleTask1 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
@@ -252,6 +240,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
                 }
             }
 
+            await InsertPriceQuantityTaskAsync(scheduleTaskService);
+
             var awsSettings = EngineContext.Current.Resolve<AmazonSettings>();
             if (awsSettings.Version < 303)
             {
@@ -278,6 +268,22 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             }
         }
 
-
+        /// <summary>
+        /// Registers the upload of the queued products' prices and quantities, unless it is registered
+        /// </summary>
+        private static async Task InsertPriceQuantityTaskAsync(IScheduleTaskService scheduleTaskService)
+        {
+            if (await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName) == null)
+            {
+                await scheduleTaskService.InsertTaskAsync(new ScheduleTask
+                {
+                    Name = "Amazon Price and Quantity Upload",
+                    Seconds = 3600,
+                    Type = typeof(AmazonPriceQuantityTask).FullName,
+                    Enabled = true,
+                    StopOnError = false,
+                });
+            }
+        }
     }
 }

@@ -91,9 +91,3 @@ namespace FikaAmazonAPI.Utils
         }
     }
 }
-
-// The plugin imports this namespace (without using anything from it); it only has to exist.
-namespace FikaAmazonAPI.AmazonSpApiSDK.Models.ProductPricing
-{
-    internal static class NamespacePlaceholder { }
-}

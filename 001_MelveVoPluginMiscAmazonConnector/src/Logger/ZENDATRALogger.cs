@@ -1,3 +1,5 @@
+using Nop.Core.Infrastructure;
+
 namespace MelveVo.Plugin.Misc.AmazonConnector.Logger
 {
     /// <summary>
@@ -15,7 +17,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Logger
 
         public string GetLogFilePath()
         {
-            return Path.Combine(Directory.GetCurrentDirectory(), "App_Data", PluginLog.Folder, "debug.log");
+            var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
+            return fileProvider.Combine(fileProvider.MapPath(PluginLog.Folder), "debug.log");
         }
 
         public async Task LogAsync(string message, Exception ex = null)
@@ -64,7 +67,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Logger
             {
                 var path = GetLogFilePath();
                 if (File.Exists(path))
-                    File.Delete(path);
+                    File.WriteAllText(path, string.Empty);
             }
             finally
             {

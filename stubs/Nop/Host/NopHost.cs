@@ -145,6 +145,8 @@ namespace Nop.Web.Framework.Infrastructure
             await scope.GetRequiredService<IRepository<Currency>>().InsertAsync(new Currency { Name = "Euro", CurrencyCode = "EUR", Rate = 0.9m });
             await scope.GetRequiredService<ISettingService>().SaveSettingAsync(new CurrencySettings { PrimaryStoreCurrencyId = currency.Id });
             await scope.GetRequiredService<IRepository<Language>>().InsertAsync(new Language { Name = "English", LanguageCulture = "en-US" });
+            await scope.GetRequiredService<ILocalizationService>().AddOrUpdateLocaleResourceAsync(
+                new Dictionary<string, string> { ["Admin.Plugins.Saved"] = "The plugin settings have been saved." });
             var countries = scope.GetRequiredService<IRepository<Country>>();
             foreach (var (name, code) in new[] { ("United States", "US"), ("Canada", "CA"), ("United Kingdom", "GB"), ("Germany", "DE") })
                 await countries.InsertAsync(new Country { Name = name, TwoLetterIsoCode = code });
