@@ -1,3 +1,4 @@
+using System.Text.Json;
 using MelveVo.Plugin.Misc.AmazonConnector;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -69,10 +70,33 @@ public sealed class PluginHost : WebApplicationFactory<Program>
     });
 
     /// <summary>The stand-in Amazon API's data: orders, and items per order id.</summary>
-    public void AmazonData(string ordersJson, string itemsJson = "{}")
+    public void AmazonData(object[] orders, Dictionary<string, object[]> items)
     {
-        File.WriteAllText(Path.Combine(ApiFolder, "orders.json"), ordersJson);
-        File.WriteAllText(Path.Combine(ApiFolder, "order-items.json"), itemsJson);
+        File.WriteAllText(Path.Combine(ApiFolder, "orders.json"), JsonSerializer.Serialize(orders));
+        File.WriteAllText(Path.Combine(ApiFolder, "order-items.json"), JsonSerializer.Serialize(items));
+    }
+
+    public static object AmazonOrder(string id, string status, string total = "10.00", string buyerEmail = "jane@example.com") => new
+    {
+        AmazonOrderId = id, OrderStatus = status, PurchaseDate = "2026-12-10T09:00:00Z", LastUpdateDate = DateTime.UtcNow.ToString("o"),
+        OrderTotal = new { CurrencyCode = "USD", Amount = total }, BuyerInfo = new { BuyerEmail = buyerEmail }, ShipServiceLevel = "Std",
+        ShippingAddress = new { Name = "Jane Doe", AddressLine1 = "1 Main St", City = "Seattle", PostalCode = "98101", CountryCode = "US", Phone = "555-1234" }
+    };
+
+    public static object AmazonItem(string sku, string asin, int quantity, string price, string tax = "0", bool taxByMarketplace = false) => new
+    {
+        ASIN = asin, SellerSKU = sku, OrderItemId = sku, Title = "Item " + sku, QuantityOrdered = quantity,
+        ItemPrice = new { CurrencyCode = "USD", Amount = price }, ItemTax = new { CurrencyCode = "USD", Amount = tax },
+        TaxCollection = taxByMarketplace ? new { Model = "MarketplaceFacilitator" } : null
+    };
+
+    /// <summary>Imports one Unshipped order "A-1" with one item of the given product's SKU through the order sync.</summary>
+    public async Task<Nop.Core.Domain.Orders.Order> ImportOrderAsync(Action<AmazonSettings> change = null)
+    {
+        await SettingsAsync(s => { s.ProductKey = ProductKey.Sku; change?.Invoke(s); });
+        AmazonData(new[] { AmazonOrder("A-1", "Unshipped") }, new() { ["A-1"] = new[] { AmazonItem("SKU-1", "B01", 1, "10.00") } });
+        await RunTaskAsync<AmazonConnectorTask>();
+        return (await AllAsync<Nop.Core.Domain.Orders.Order>()).SingleOrDefault();
     }
 
     public string[] Feeds(string feedType) =>
