@@ -150,6 +150,7 @@ namespace Nop.Web.Framework.Infrastructure
             var countries = scope.GetRequiredService<IRepository<Country>>();
             foreach (var (name, code) in new[] { ("United States", "US"), ("Canada", "CA"), ("United Kingdom", "GB"), ("Germany", "DE") })
                 await countries.InsertAsync(new Country { Name = name, TwoLetterIsoCode = code });
+            await scope.GetRequiredService<IRepository<StateProvince>>().InsertAsync(new StateProvince { CountryId = 1, Name = "Washington", Abbreviation = "WA" });
             var roles = scope.GetRequiredService<ICustomerService>();
             foreach (var role in new[] { "Administrators", NopCustomerDefaults.RegisteredRoleName, NopCustomerDefaults.GuestsRoleName })
                 await roles.InsertCustomerRoleAsync(new CustomerRole { Name = role, SystemName = role, Active = true, IsSystemRole = true });
