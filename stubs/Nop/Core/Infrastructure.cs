@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Nop.Core.Domain.Stores;
 
 namespace Nop.Core
 {
@@ -29,7 +28,6 @@ namespace Nop.Core
     public interface IStoreContext
     {
         Task<int> GetActiveStoreScopeConfigurationAsync();
-        Task<Store> GetCurrentStoreAsync();
     }
 }
 

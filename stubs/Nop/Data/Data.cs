@@ -23,7 +23,7 @@ namespace Nop.Data
     /// <summary>The host's database: one SQLite file, the entity types it knows and their table names.</summary>
     public class NopDataSettings
     {
-        private MappingSchema _mappingSchema;
+        private readonly Lazy<DataOptions> _options;
 
         public NopDataSettings(string connectionString, IEnumerable<Assembly> assemblies)
         {
@@ -32,27 +32,24 @@ namespace Nop.Data
                 .SelectMany(a => a.GetTypes())
                 .Where(t => t.IsClass && !t.IsAbstract && typeof(BaseEntity).IsAssignableFrom(t)).ToList();
             NameCompatibilityManager.Load(assemblies);
+            _options = new Lazy<DataOptions>(() =>
+                new DataOptions().UseSQLite(ConnectionString, SQLiteProvider.Microsoft).UseMappingSchema(CreateMappingSchema()));
         }
 
         public string ConnectionString { get; }
         public IList<Type> EntityTypes { get; }
 
-        public DataOptions Options => new DataOptions().UseSQLite(ConnectionString, SQLiteProvider.Microsoft).UseMappingSchema(MappingSchema);
+        public DataOptions Options => _options.Value;
 
-        private MappingSchema MappingSchema
+        private MappingSchema CreateMappingSchema()
         {
-            get
-            {
-                if (_mappingSchema != null)
-                    return _mappingSchema;
-                var schema = new MappingSchema();
-                var builder = new FluentMappingBuilder(schema);
-                var map = typeof(NopDataSettings).GetMethod(nameof(MapTable), BindingFlags.NonPublic | BindingFlags.Static);
-                foreach (var type in EntityTypes)
-                    map.MakeGenericMethod(type).Invoke(null, new object[] { builder });
-                builder.Build();
-                return _mappingSchema = schema;
-            }
+            var schema = new MappingSchema();
+            var builder = new FluentMappingBuilder(schema);
+            var map = typeof(NopDataSettings).GetMethod(nameof(MapTable), BindingFlags.NonPublic | BindingFlags.Static);
+            foreach (var type in EntityTypes)
+                map.MakeGenericMethod(type).Invoke(null, new object[] { builder });
+            builder.Build();
+            return schema;
         }
 
         private static void MapTable<T>(FluentMappingBuilder builder) =>

@@ -90,7 +90,6 @@ namespace Nop.Services.Configuration
         Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new();
         Task DeleteSettingAsync<T>() where T : ISettings, new();
         Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false);
-        Task SetSettingAsync<T>(string key, T value, int storeId = 0);
         Task ClearCacheAsync();
     }
 
@@ -125,9 +124,12 @@ namespace Nop.Services.Configuration
         public async Task<ISettings> LoadSettingAsync(Type type, int storeId = 0)
         {
             var settings = (ISettings)Activator.CreateInstance(type);
+            var prefix = Key(type, string.Empty);
+            var rows = await _settingRepository.Table.Where(s => s.Name.StartsWith(prefix) && (s.StoreId == storeId || s.StoreId == 0)).ToListAsync();
             foreach (var property in type.GetProperties().Where(p => p.CanRead && p.CanWrite))
             {
-                var setting = await FindAsync(Key(type, property.Name), storeId) ?? (storeId > 0 ? await FindAsync(Key(type, property.Name), 0) : null);
+                var key = Key(type, property.Name);
+                var setting = rows.FirstOrDefault(s => s.Name == key && s.StoreId == storeId) ?? rows.FirstOrDefault(s => s.Name == key && s.StoreId == 0);
                 if (setting != null)
                     property.SetValue(settings, FromText(setting.Value, property.PropertyType));
             }
@@ -169,7 +171,7 @@ namespace Nop.Services.Configuration
             return setting == null ? defaultValue : (T)FromText(setting.Value, typeof(T));
         }
 
-        public async Task SetSettingAsync<T>(string key, T value, int storeId = 0)
+        private async Task SetSettingAsync<T>(string key, T value, int storeId = 0)
         {
             key = key.Trim().ToLowerInvariant();
             var setting = await FindAsync(key, storeId);
@@ -213,7 +215,6 @@ namespace Nop.Services.Plugins
     public class PluginDescriptor
     {
         public string SystemName { get; set; }
-        public string FriendlyName { get; set; }
         public string Version { get; set; }
         public bool Installed { get; set; }
         public Type PluginType { get; set; }

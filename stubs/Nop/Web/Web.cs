@@ -5,10 +5,8 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Configuration;
-using Nop.Core.Domain.Stores;
 using Nop.Core.Infrastructure;
 using Nop.Core.Infrastructure.Mapper;
-using Nop.Data;
 using Nop.Services.Localization;
 using Nop.Web.Framework.Models;
 
@@ -31,8 +29,7 @@ namespace Nop.Web.Framework.Mvc.Filters
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
     public class AuthorizeAdminAttribute : Attribute
     {
-        public AuthorizeAdminAttribute(bool ignore = false) => IgnoreFilter = ignore;
-        public bool IgnoreFilter { get; }
+        public AuthorizeAdminAttribute(bool ignore = false) { }
     }
 }
 
@@ -73,17 +70,12 @@ namespace Nop.Web.Framework.Infrastructure
         public static string ProductDetailsBlock => "admin_product_details_block";
     }
 
-    /// <summary>The store of the request: the first store; the admin's store scope comes from the "storeScope" query or form value.</summary>
+    /// <summary>The admin's store scope comes from the "storeScope" query or form value.</summary>
     public class WebStoreContext : IStoreContext
     {
         private readonly IHttpContextAccessor _httpContextAccessor;
-        private readonly IRepository<Store> _storeRepository;
 
-        public WebStoreContext(IHttpContextAccessor httpContextAccessor, IRepository<Store> storeRepository)
-        {
-            _httpContextAccessor = httpContextAccessor;
-            _storeRepository = storeRepository;
-        }
+        public WebStoreContext(IHttpContextAccessor httpContextAccessor) => _httpContextAccessor = httpContextAccessor;
 
         public Task<int> GetActiveStoreScopeConfigurationAsync()
         {
@@ -91,8 +83,6 @@ namespace Nop.Web.Framework.Infrastructure
             var value = request?.Query["storeScope"].FirstOrDefault() ?? (request?.HasFormContentType == true ? request.Form["storeScope"].FirstOrDefault() : null);
             return Task.FromResult(int.TryParse(value, out var storeId) ? storeId : 0);
         }
-
-        public async Task<Store> GetCurrentStoreAsync() => await _storeRepository.Table.OrderBy(s => s.Id).FirstOrDefaultAsync();
     }
 
     public class WebHelper : IWebHelper
