@@ -49,7 +49,7 @@ namespace Nop.Services.Events
         Task HandleEventAsync(T eventMessage);
     }
 
-    /// <summary>Hands an event to every registered consumer of its type.</summary>
+    /// <summary>Hands an event to every registered consumer of its type; a consumer's error is logged and the next one goes on.</summary>
     public class EventPublisher : IEventPublisher
     {
         private readonly IServiceProvider _serviceProvider;
@@ -58,7 +58,13 @@ namespace Nop.Services.Events
         public async Task PublishAsync<TEvent>(TEvent @event)
         {
             foreach (var consumer in (IEnumerable<IConsumer<TEvent>>)_serviceProvider.GetService(typeof(IEnumerable<IConsumer<TEvent>>)))
-                await consumer.HandleEventAsync(@event);
+            {
+                try { await consumer.HandleEventAsync(@event); }
+                catch (Exception exception)
+                {
+                    await ((Nop.Services.Logging.ILogger)_serviceProvider.GetService(typeof(Nop.Services.Logging.ILogger))).ErrorAsync(exception.Message, exception);
+                }
+            }
         }
     }
 }
