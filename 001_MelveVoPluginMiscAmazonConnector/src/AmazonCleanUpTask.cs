@@ -14,7 +14,10 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
     {
         private readonly IPluginService _pluginService;
 
-        public AmazonCleanUpTask(IPluginService pluginService) => _pluginService = pluginService;
+        public AmazonCleanUpTask(IPluginService pluginService)
+        {
+            _pluginService = pluginService;
+        }
 
         public async Task ExecuteAsync()
         {
