@@ -1,7 +1,10 @@
+using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using MelveVo.Plugin.Misc.AmazonConnector.Domain;
+using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Catalog;
+using Nop.Services.Security;
 using Xunit;
 
 namespace MelveVo.Plugin.Misc.AmazonConnector.Tests;
@@ -30,5 +33,26 @@ public class AsinTests
 
         Assert.True((await PostAsync("DeleteASIN")).GetProperty("success").GetBoolean());
         Assert.Empty(await host.AllAsync<AmazonASIN>());
+    }
+
+    private class NoPermissions : IPermissionService
+    {
+        public Task<bool> AuthorizeAsync(string permissionSystemName) => Task.FromResult(false);
+    }
+
+    [Fact]
+    public async Task Without_the_settings_permission_the_ASIN_is_neither_changed_nor_deleted()
+    {
+        using var host = new PluginHost { TestServices = services => services.AddScoped<IPermissionService, NoPermissions>() };
+        await host.InsertAsync(new AmazonASIN { ProductId = 1, ASIN = "B0KEEP" });
+        var client = host.CreateClient();
+
+        foreach (var action in new[] { "EditASIN", "DeleteASIN" })
+        {
+            var response = await client.PostAsync($"/Admin/AmazonSettings/{action}",
+                new FormUrlEncodedContent(new Dictionary<string, string> { ["productId"] = "1", ["asin"] = "B0OTHER" }));
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        }
+        Assert.Equal("B0KEEP", Assert.Single(await host.AllAsync<AmazonASIN>()).ASIN);
     }
 }

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using MelveVo.Plugin.Misc.AmazonConnector;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
@@ -29,10 +30,15 @@ public sealed class PluginHost : WebApplicationFactory<Program>
     public string AppData { get; }
     public string ApiFolder { get; }
 
+    /// <summary>Replaces some of the host's services, registered after the host's own.</summary>
+    public Action<IServiceCollection> TestServices { get; init; }
+
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseSetting("AppData", AppData);
         builder.UseSetting("RunScheduleTasks", "false");
+        if (TestServices != null)
+            builder.ConfigureTestServices(TestServices);
     }
 
     public async Task<T> InScopeAsync<T>(Func<IServiceProvider, Task<T>> work)

@@ -313,6 +313,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
         [HttpPost]
         public async Task<IActionResult> EditASIN(int productId, string asin)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageSettings))
+                return AccessDeniedView();
+
             if (!string.IsNullOrWhiteSpace(asin))
             {
                 try
@@ -359,6 +362,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
         [HttpPost]
         public async Task<IActionResult> DeleteASIN(int productId)
         {
+            if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageSettings))
+                return AccessDeniedView();
+
             var recordasin = await _amazonConnectorService.GetAmazonASINByProductIdAsync(productId);
             if (recordasin != null)
             {
