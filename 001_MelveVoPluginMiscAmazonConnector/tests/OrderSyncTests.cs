@@ -1,9 +1,11 @@
 using MelveVo.Plugin.Misc.AmazonConnector.Domain;
+using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
+using Nop.Services.Configuration;
 using Xunit;
 using static MelveVo.Plugin.Misc.AmazonConnector.Tests.PluginHost;
 
@@ -128,10 +130,12 @@ public class OrderSyncTests
         Assert.Equal(1, (await host.AllAsync<Order>()).Single().CustomerId);
 
         await host.SettingsAsync(s => s.UseOneCustomerForAllOrders = true);
+        await host.InScopeAsync(scope => scope.GetRequiredService<ISettingService>().SaveSettingAsync(new CustomerSettings { DefaultPasswordFormat = PasswordFormat.Clear }));
         host.AmazonData(new[] { AmazonOrder("A-2", "Unshipped") }, new() { ["A-2"] = new[] { AmazonItem("SKU-1", "B01", 1, "10.00") } });
         await host.RunTaskAsync<AmazonConnectorTask>();
         var virtualCustomer = (await host.AllAsync<Customer>()).Single(c => c.Email == "store@YourStore.com");
         Assert.Equal(virtualCustomer.Id, (await host.AllAsync<Order>()).Last().CustomerId);
+        Assert.True(Assert.Single(await host.AllAsync<CustomerPassword>()).Password.Length >= 16);
     }
 
     [Theory]

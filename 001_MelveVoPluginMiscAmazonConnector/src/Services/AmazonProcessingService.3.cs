@@ -53,7 +53,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
         await _customerService.InsertCustomerAsync(customer);
 
         // Insert a random password based on default settings.
-        var randomPassword = RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
+        var randomPassword = Convert.ToBase64String(RandomNumberGenerator.GetBytes(24));
         var customerPassword = new CustomerPassword()
         {
             CustomerId = customer.Id,
@@ -149,7 +149,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
 
                 foreach (var orderNote in orderNotesQuery)
                 {
-                    orderIdsTmp.Add(orderNote.OrderId,
+                    orderIdsTmp.TryAdd(orderNote.OrderId,
                         orderNote.Note.Replace(AmazonOrderNotePrefix, ""));
                 }
 
@@ -181,7 +181,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
             {
                 if (debugInfoEnabled) orderLogs.AppendLine($"       Error querying order IDs: {ex.Message}");
 
-                amazonOrders = new Dictionary<string, Order>();
+                throw;
             }
 
             if (debugInfoEnabled)
