@@ -2,6 +2,7 @@ using MelveVo.Plugin.Misc.AmazonConnector.Domain;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Shipping;
+using Nop.Core.Domain.Stores;
 using Nop.Services.Orders;
 using Xunit;
 
@@ -71,5 +72,23 @@ public class TrackingTests
         var rows = Assert.Single(host.Feeds(FulfillmentFeed)).TrimEnd().Split(Environment.NewLine);
         Assert.Equal("United Parcel Service", Assert.Single(rows.Skip(1)).Split('\t')[2]);
         Assert.Equal(untracked.Id, Assert.Single(await host.AllAsync<AmazonShipment>()).ShipmentId);
+    }
+
+    [Fact]
+    public async Task Each_store_sends_the_tracking_numbers_of_its_own_orders()
+    {
+        using var host = new PluginHost();
+        var order = await host.ImportOrderAsync(s => s.SendTrackNumber = true);
+        await host.InsertAsync(new Store { Name = "Second store" });
+        var secondStoreOrder = new Order { StoreId = 2, OrderGuid = Guid.NewGuid(), CreatedOnUtc = DateTime.UtcNow, ShippingRateComputationMethodSystemName = "Shipping.UPS" };
+        await host.InsertAsync(secondStoreOrder);
+        await host.InsertAsync(new OrderNote { OrderId = secondStoreOrder.Id, Note = "Amazon Order ID: B-1", CreatedOnUtc = DateTime.UtcNow });
+        await ShipAsync(host, order.Id, "1Z999");
+        await ShipAsync(host, secondStoreOrder.Id, "1Z998");
+
+        await host.RunTaskAsync<AmazonConnectorTask>();
+
+        Assert.Equal(new[] { "A-1", "B-1" }, host.Feeds(FulfillmentFeed).Select(feed => feed.Split(Environment.NewLine)[1].Split('\t')[0]));
+        Assert.Empty(await host.AllAsync<AmazonShipment>());
     }
 }

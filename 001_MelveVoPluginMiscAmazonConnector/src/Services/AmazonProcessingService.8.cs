@@ -147,6 +147,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     && shipment.CreatedOnUtc.AddDays(10) > DateTime.UtcNow
                     && (shipment.ShippedDateUtc == null || string.IsNullOrWhiteSpace(shipment.TrackingNumber)))
                     continue;
+                if (shipment != null && (await _orderService.GetOrderByIdAsync(shipment.OrderId))?.StoreId is int storeId && storeId != store.Id)
+                    continue;
                 await _amazonConnectorService.DeleteAmazonShipmentAsync(amazonShipment);
             }
 
