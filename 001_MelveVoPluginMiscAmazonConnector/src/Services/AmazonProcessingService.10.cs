@@ -32,6 +32,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
         var nl = Environment.NewLine;
         var stringBuilder = new StringBuilder();
         stringBuilder.AppendLine(string.Join(nl, EncodingType, MessageType, Header));
+        var headerLength = stringBuilder.Length;
         foreach (var product in products)
         {
             var sku = "";
@@ -79,7 +80,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
         {
             await LogMessageAsync(stringBuilder.ToString());
         }
-        if (stringBuilder.Length == 0)
+        if (stringBuilder.Length == headerLength)
         {
             return true;
         }

@@ -33,7 +33,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             string asin = "";
             string sku = "";
             string virtualName = string.IsNullOrWhiteSpace(amazonOrderItem.Title) ?
-                string.Format("MelveVo.Plugin.Misc.AmazonConnector.Configuration.Models.DefaultVirtualProductName", amazonOrderItem.OrderItemId) : amazonOrderItem.Title;
+                string.Format(await _localizationService.GetResourceAsync("MelveVo.Plugin.Misc.AmazonConnector.Configuration.Models.DefaultVirtualProductName"), amazonOrderItem.OrderItemId) : amazonOrderItem.Title;
 
             if (!string.IsNullOrWhiteSpace(amazonOrderItem.ASIN)) asin = amazonOrderItem.ASIN.Trim();
             if (!string.IsNullOrWhiteSpace(amazonOrderItem.SellerSKU)) sku = amazonOrderItem.SellerSKU.Trim();

@@ -54,6 +54,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             }
 
             var amazonOrders = await GetOrdersByAmazonOrderIdsAsync(orders.Select(a => a.AmazonOrderId).ToList());
+            var placeFailed = false;
 
             foreach (var amazonOrder in orders)
             {
@@ -217,7 +218,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                     await _logger.WarningAsync("Error create order.");
 
-                    return false;
+                    placeFailed = true;
+                    continue;
                 }
 
                 if (debugInfoEnabled) await LogMessageAsync("Begin processing new order...");
@@ -462,7 +464,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 }
             }
 
-            return true;
+            return !placeFailed;
         }
     }
 }

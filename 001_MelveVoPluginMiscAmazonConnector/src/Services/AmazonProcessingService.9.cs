@@ -45,6 +45,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 sb.AppendLine("Submit feed result");
                 sb.AppendLine(submitResult);
                 sb.AppendLine();
+                await LogMessageAsync(sb.ToString());
             }
             return true;
         }

@@ -77,6 +77,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
         private readonly ICustomerService _customerService;
         private readonly IStoreService _storeService;
         private readonly ILanguageService _languageService;
+        private readonly ILocalizationService _localizationService;
         private readonly IEncryptionService _encryptionService;
         private readonly ICurrencyService _currencyService;
         private readonly IAmazonConnectorService _amazonConnectorService;
@@ -111,6 +112,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                                         ICustomerService customerService,
                                         IStoreService storeService,
                                         ILanguageService languageService,
+                                        ILocalizationService localizationService,
                                         IEncryptionService encryptionService,
                                         ICurrencyService currencyService,
                                         IAmazonConnectorService amazonConnectorService,
@@ -139,6 +141,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             _customerService = customerService;
             _storeService = storeService;
             _languageService = languageService;
+            _localizationService = localizationService;
             _encryptionService = encryptionService;
             _currencyService = currencyService;
             _amazonConnectorService = amazonConnectorService;
@@ -309,6 +312,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         {
                             var orderNote = new OrderNote();
 
+                            orderNote.OrderId = order.Id;
                             orderNote.Note = userMessage;
 
                             orderNote.DisplayToCustomer = false;
@@ -322,6 +326,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                             var orderNote = new OrderNote
                             {
+                                OrderId = order.Id,
                                 Note = $"{userMessage} <br/> <br/><small><b><i>Order notes failed to update, this is<br/>likely due to text encoding.<br/> Please save the order again.</b></i></small>",
                                 DisplayToCustomer = false,
                                 CreatedOnUtc = DateTime.UtcNow
@@ -389,6 +394,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 VendorId = 0
             };
 
+            await _customerService.InsertCustomerAsync(customer);
+
             foreach (var sm in await _customerService.GetCustomerRolesAsync(customer))
             {
                 await _customerService.RemoveCustomerRoleMappingAsync(customer, await _customerService.GetCustomerRoleBySystemNameAsync(sm.SystemName));
@@ -401,7 +408,6 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             try
             {
-                await _customerService.InsertCustomerAsync(customer);
                 await _genericAttributeService.InsertAttributeAsync(new GenericAttribute
                 {
                     EntityId = customer.Id,
