@@ -53,10 +53,10 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             var settings = EngineContext.Current.Resolve<AmazonSettings>();
             if (settings.Version < 303)
             {
+                connectorContext.UpdateInstallationScript(settings.Version);
+
                 settings.Version = 303;
                 settingService.SaveSetting(settings);
-
-                connectorContext.UpdateInstallationScript(settings.Version);
 
                 scheduleTask = scheduleTaskService.GetTaskByType("Nop.Plugin.Misc.ZENDATRAAmazonConnector.Services.KeepAliveScheduleTask");
                 if (scheduleTask == null)

@@ -107,11 +107,23 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Data
         /// <returns>The number of rows affected</returns>
         public virtual int ExecuteSqlCommand(RawSqlString sql, bool doNotEnsureTransaction = false, int? timeout = null, params object[] parameters)
         {
-            using (var transaction = Database.BeginTransaction())
+            var previousTimeout = Database.GetCommandTimeout();
+            Database.SetCommandTimeout(timeout ?? previousTimeout);
+            try
             {
-                var result = Database.ExecuteSqlCommand(sql, parameters);
-                transaction.Commit();
-                return result;
+                if (doNotEnsureTransaction)
+                    return Database.ExecuteSqlCommand(sql, parameters);
+
+                using (var transaction = Database.BeginTransaction())
+                {
+                    var result = Database.ExecuteSqlCommand(sql, parameters);
+                    transaction.Commit();
+                    return result;
+                }
+            }
+            finally
+            {
+                Database.SetCommandTimeout(previousTimeout);
             }
         }
 
@@ -141,7 +153,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Data
         {
             Database.ExecuteSqlCommand("if exists (select * from sys.tables where name like 'MelveVo_AmazonConnector%') " +
                 "begin drop table MelveVo_AmazonConnector_Contact;drop table MelveVo_AmazonConnector_AccountNumber;" +
-                    "drop table MelveVo_AmazonOffers_AmazonASIN;drop table MelveVo_AmazonOffers_Amazon_PII; drop table MelveVo_AmazonOffers_AmazonShipment" +
+                    "drop table MelveVo_AmazonOffers_AmazonASIN;drop table MelveVo_AmazonOffers_Amazon_PII; drop table MelveVo_AmazonOffers_AmazonShipment;" +
                     "drop table MelveVo_AmazonOffers_PurgeAndReplaceProductAttributes;" +
                                         "drop table MelveVo_AmazonOrders_AmazonToNopOrder;" +
                     "drop table MelveVo_AmazonOrders_PurgeAndRepopulateOrders; drop table MelveVo_AmazonOrders_OrdersRepopulate;" +
