@@ -1,10 +1,16 @@
-using System.Linq;
+using System.Text;
+using FikaAmazonAPI.AmazonSpApiSDK.Models.Exceptions;
+using FikaAmazonAPI.AmazonSpApiSDK.Models.Orders;
+using FikaAmazonAPI.AmazonSpApiSDK.Models.Token;
+using FikaAmazonAPI.AmazonSpApiSDK.Services;
+using FikaAmazonAPI.Parameter.Order;
+using Address = Nop.Core.Domain.Common.Address;
 
 namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 {
     public partial class AmazonProcessingService : IAmazonProcessingService
     {
-        private async System.Threading.Tasks.Task ClearAddressAsync(Nop.Core.Domain.Common.Address address)
+        private async Task ClearAddressAsync(Address address)
         {
             if (address != null)
             {
@@ -17,21 +23,15 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             }
         }
 
-        public async System.Threading.Tasks.Task<System.ValueTuple<
-            System.Collections.Generic.IList<FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.Order>,
-                bool>> GetAmazonOrdersAsync(AmazonSettings amazonSettings)
+        public async Task<(IList<Order>, bool)> GetAmazonOrdersAsync(AmazonSettings amazonSettings)
         {
             var taskResult = false;
-            var log = new System.Text.StringBuilder();
-            System.Collections.Generic.List<
-                FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.Order> orders = new();
-            var lastUpdated = amazonSettings.LastUpdated;
-            var utc = System.DateTime.SpecifyKind(lastUpdated.AddDays(-2), 
-                System.DateTimeKind.Utc);
-            FikaAmazonAPI.Parameter.Order.ParameterOrderList parameter = new()
+            var log = new StringBuilder();
+            List<Order> orders = new();
+            var utc = DateTime.SpecifyKind(amazonSettings.LastUpdated.AddDays(-2), DateTimeKind.Utc);
+            ParameterOrderList parameter = new()
             {
-                LastUpdatedAfter = new System.DateTime?(
-                System.TimeZoneInfo.ConvertTimeToUtc(utc))
+                LastUpdatedAfter = TimeZoneInfo.ConvertTimeToUtc(utc)
             };
             if (debugInfoEnabled)
                 log.AppendLine($"Receive orders after {utc}");
@@ -41,15 +41,15 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     log.AppendLine("Receive orders with Personally Identifiable Information");
                 parameter.IsNeedRestrictedDataToken = true;
 
-                FikaAmazonAPI.AmazonSpApiSDK.Models.Token.CreateRestrictedDataTokenRequest dataTokenRequest = new();
-                System.Collections.Generic.List<FikaAmazonAPI.AmazonSpApiSDK.Models.Token.RestrictedResource> restrictedResourceList = new();
-                FikaAmazonAPI.AmazonSpApiSDK.Models.Token.RestrictedResource restrictedResource = new FikaAmazonAPI.AmazonSpApiSDK.Models.Token.RestrictedResource();
-                restrictedResource.method = FikaAmazonAPI.AmazonSpApiSDK.Models.Token.Method.GET.ToString();
-                restrictedResource.path = FikaAmazonAPI.AmazonSpApiSDK.Services.ApiUrls.OrdersApiUrls.Orders;
-                restrictedResource.dataElements = new System.Collections.Generic.List<string>()
+                CreateRestrictedDataTokenRequest dataTokenRequest = new();
+                List<RestrictedResource> restrictedResourceList = new();
+                RestrictedResource restrictedResource = new RestrictedResource();
+                restrictedResource.method = Method.GET.ToString();
+                restrictedResource.path = ApiUrls.OrdersApiUrls.Orders;
+                restrictedResource.dataElements = new List<string>()
                 {
-            "buyerInfo",
-            "shippingAddress"
+                    "buyerInfo",
+                    "shippingAddress"
                 };
                 restrictedResourceList.Add(restrictedResource);
                 dataTokenRequest.restrictedResources = restrictedResourceList;
@@ -58,14 +58,12 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             else if (debugInfoEnabled)
                 log.AppendLine("Do not request the Personally Identifiable Information");
             if (amazonSettings.UseSandbox)
-                ((FikaAmazonAPI.Search.ParameterBased)parameter).TestCase = FikaAmazonAPI.Utils.Constants.TestCase200;
-            FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.OrderList orderList;
+                parameter.TestCase = FikaAmazonAPI.Utils.Constants.TestCase200;
             try
             {
-                orderList = await _amazonConnection.Orders.GetOrdersAsync(parameter);
-                orders = orderList;
+                orders = await _amazonConnection.Orders.GetOrdersAsync(parameter);
             }
-            catch (FikaAmazonAPI.AmazonSpApiSDK.Models.Exceptions.AmazonException ex)
+            catch (AmazonException ex)
             {
                 log.AppendLine($"Got an error: {ex.Message}");
                 if (ex.Response != null)
@@ -74,14 +72,14 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 }
                 taskResult = true;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 log.AppendLine($"Problem with downloading:{ex.Message}");
                 taskResult = true;
             }
             if (orders.Any())
             {
-                log.AppendLine(string.Format("Received orders ({0}) for update: ", orders.Count()));
+                log.AppendLine(string.Format("Received orders ({0}) for update: ", orders.Count));
                 foreach (var current in orders)
                 {
                     log.AppendLine($"Amazon official order ID:{current.AmazonOrderId}, Order Channel:{current.OrderChannel}");
@@ -89,9 +87,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             }
             if (debugInfoEnabled)
                 await LogMessageAsync(log.ToString());
-            return new System.ValueTuple<
-                System.Collections.Generic.IList<FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.Order>,
-                    bool>(orders, taskResult);
+            return (orders, taskResult);
         }
     }
 }

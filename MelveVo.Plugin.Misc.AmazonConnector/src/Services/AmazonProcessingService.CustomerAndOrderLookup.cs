@@ -139,26 +139,26 @@ public partial class AmazonProcessingService : IAmazonProcessingService
             {
                 orderLogs.AppendLine("Querying order notes.");
 
-                var formattedAmazonIds = amazonOrderIds.Select(s => $"Amazon Order ID: {s}").ToList();
+                var formattedAmazonIds = amazonOrderIds.Select(s => $"{AmazonOrderNotePrefix}{s}").ToList();
 
                 var orderNotesQuery = from note in _orderNoteRepository.Table
                                       where formattedAmazonIds.Contains(note.Note)
                                       select note;
 
-                var orderIdsTmp = new Dictionary<int, string>();
+                var amazonOrderIdByOrderId = new Dictionary<int, string>();
 
                 foreach (var orderNote in orderNotesQuery)
                 {
-                    orderIdsTmp.TryAdd(orderNote.OrderId,
+                    amazonOrderIdByOrderId.TryAdd(orderNote.OrderId,
                         orderNote.Note.Replace(AmazonOrderNotePrefix, ""));
                 }
 
-                if (orderIdsTmp.Any())
+                if (amazonOrderIdByOrderId.Any())
                 {
                     var orders =
-                        await _orderService.GetOrdersByIdsAsync(orderIdsTmp.Select(o => o.Key).ToArray());
+                        await _orderService.GetOrdersByIdsAsync(amazonOrderIdByOrderId.Select(o => o.Key).ToArray());
 
-                    foreach (var o in orderIdsTmp)
+                    foreach (var o in amazonOrderIdByOrderId)
                     {
                         var amazonOrderId = o.Value;
                         var orderId = o.Key;
@@ -175,7 +175,6 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 }
 
                 orderLogs.AppendLine("Finished querying completed order IDs in Nop.");
-                orderIdsTmp = null;
             }
             catch (Exception ex)
             {

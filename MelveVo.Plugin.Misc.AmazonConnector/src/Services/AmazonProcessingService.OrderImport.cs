@@ -53,7 +53,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 return false;
             }
 
-            var amazonOrders = await GetOrdersByAmazonOrderIdsAsync(orders.Select(a => a.AmazonOrderId).ToList());
+            var existingOrders = await GetOrdersByAmazonOrderIdsAsync(orders.Select(a => a.AmazonOrderId).ToList());
             var placeFailed = false;
 
             foreach (var amazonOrder in orders)
@@ -93,7 +93,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 //try to find existing order
                 Order? workingOrder = null;
 
-                if (amazonOrders.ContainsKey(amazonOrder.AmazonOrderId)) workingOrder = amazonOrders[amazonOrder.AmazonOrderId];
+                if (existingOrders.ContainsKey(amazonOrder.AmazonOrderId)) workingOrder = existingOrders[amazonOrder.AmazonOrderId];
 
                 //if order was found, attempt to update status if needed
                 if (workingOrder != null)
@@ -243,7 +243,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 if (!string.IsNullOrWhiteSpace(amazonOrder.PurchaseDate)
                     && DateTime.TryParseExact(amazonOrder.PurchaseDate, "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsedPurchaseDate)) utcPurchaseDate = parsedPurchaseDate.ToUniversalTime();
 
-                var order = new Nop.Core.Domain.Orders.Order
+                var order = new Order
                 {
                     StoreId = request.StoreId,
                     OrderGuid = request.OrderGuid,
@@ -361,10 +361,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                         if (debugInfoEnabled) await LogMessageAsync($"Processing Order Item: {item.ASIN}...");
 
                         //try to find matching product
-                        Product? product;
-                        ProductAttributeCombination? productAttributeCombination;
-
-                        (product, productAttributeCombination) = await FindProductOrAttributeCombinationAsync(item, settings);
+                        var (product, productAttributeCombination) = await FindProductOrAttributeCombinationAsync(item, settings);
 
                         if (product == null) continue;
 
@@ -426,10 +423,10 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                 if (debugInfoEnabled) await LogMessageAsync($"Inserting Order Note..(attach amazon id): {order.Id}");
 
-                await _orderService.InsertOrderNoteAsync(new Nop.Core.Domain.Orders.OrderNote
+                await _orderService.InsertOrderNoteAsync(new OrderNote
                 {
                     OrderId = order.Id,
-                    Note = $"Amazon Order ID: {amazonOrder.AmazonOrderId}",//dont show to customer
+                    Note = $"{AmazonOrderNotePrefix}{amazonOrder.AmazonOrderId}",//dont show to customer
                     DisplayToCustomer = false,
                     CreatedOnUtc = DateTime.UtcNow
                 });

@@ -65,7 +65,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 var price = "";
                 if (amazonSettings.UploadPrice)
                 {
-                    var markedUpPrice = Math.Round(product.Price * ((decimal)amazonSettings.PriceMarkup / 100m + 1m), 2);
+                    var markedUpPrice = Math.Round(product.Price * (amazonSettings.PriceMarkup / 100m + 1m), 2);
                     price = markedUpPrice.ToString(CultureInfo.InvariantCulture);
                 }
                 var quantity = "";

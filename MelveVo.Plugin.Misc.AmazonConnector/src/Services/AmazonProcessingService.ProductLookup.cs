@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using FikaAmazonAPI.AmazonSpApiSDK.Models.Orders;
 using MelveVo.Plugin.Misc.AmazonConnector.Domain;
 using MelveVo.Plugin.Misc.AmazonConnector.Extensions;
-using MelveVo.Plugin.Misc.AmazonConnector.Services;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
@@ -23,9 +22,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
     public partial class AmazonProcessingService : IAmazonProcessingService
     {
-        private async Task<(Product product,Nop.Core.Domain.Catalog.ProductAttributeCombination productAttributeCombination)> FindProductOrAttributeCombinationAsync(FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.OrderItem amazonOrderItem, AmazonSettings amazonSettings)
+        private async Task<(Product product, ProductAttributeCombination productAttributeCombination)> FindProductOrAttributeCombinationAsync(FikaAmazonAPI.AmazonSpApiSDK.Models.Orders.OrderItem amazonOrderItem, AmazonSettings amazonSettings)
         {
-            Nop.Core.Domain.Catalog.ProductAttributeCombination productAttributeCombination = null;
+            ProductAttributeCombination productAttributeCombination = null;
 
             if (amazonOrderItem == null)
                 return (null, productAttributeCombination);

@@ -51,7 +51,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
         }
         catch (Exception exc)
         {
-            await _logger.ErrorAsync(string.Format("Stock Sending"), exc);
+            await _logger.ErrorAsync("Stock Sending", exc);
             if (debugInfoEnabled)
             {
                 var msg = string.Format("Problems appeared while Sending {0} Stocks", exc.Message);
@@ -73,9 +73,9 @@ public partial class AmazonProcessingService : IAmazonProcessingService
             await _settingService.SaveSettingAsync(amazonSettings, x => x.LastUpdated, 0, true);
         }
 
-        bool isAccessTokenUpdated = true;
+        bool allStoresProcessed = true;
 
-        foreach (var store in (await _storeService.GetAllStoresAsync()))
+        foreach (var store in await _storeService.GetAllStoresAsync())
         {
             if (debugInfoEnabled)
                 await LogMessageAsync($"Process stock Store_{store.Name}.");
@@ -85,7 +85,7 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 await LogMessageAsync($"Is_Store_{store.Name}_AccessTokenUpdated: {isUpdated}");
 
             if (!isUpdated)
-                isAccessTokenUpdated = false;
+                allStoresProcessed = false;
 
             if (amazonSettings.SendTrackNumber)
             {
@@ -97,11 +97,11 @@ public partial class AmazonProcessingService : IAmazonProcessingService
                 if (debugInfoEnabled)
                     await LogMessageAsync($"Is_Store_{store.Name}_TrackNumberUpdated: {isTrackUpdated}");
 
-                if (!isTrackUpdated) isAccessTokenUpdated = false;
+                if (!isTrackUpdated) allStoresProcessed = false;
             }
         }
 
-        if (isAccessTokenUpdated)
+        if (allStoresProcessed)
         {
             amazonSettings.LastUpdated = currentDate;
             await _settingService.SaveSettingAsync(amazonSettings, x => x.LastUpdated, 0, true);

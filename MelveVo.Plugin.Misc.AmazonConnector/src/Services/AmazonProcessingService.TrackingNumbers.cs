@@ -35,9 +35,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             var currentTime = DateTime.UtcNow;
             
-            var lastUpdateTime = amazonSettings.LastUpdated;
-            var timeDifference = currentTime - lastUpdateTime;
-            var daysDifference = timeDifference.Days;
+            var daysDifference = (currentTime - amazonSettings.LastUpdated).Days;
 
             if (daysDifference is < 0 or > 80)
                 amazonSettings.LastUpdated = currentTime;
@@ -47,7 +45,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 await _logger.InsertLogAsync(Nop.Core.Domain.Logging.LogLevel.Information, $"InsertTracks storeId:{store.Id} lastupdated:{amazonSettings.LastUpdated} shipmentIds:{string.Join(",", shipmentIds)}");
             }
 
-            var shipments = await _shipmentService.GetShipmentsByIdsAsync(shipmentIds.ToArray());
+            var shipments = await _shipmentService.GetShipmentsByIdsAsync(shipmentIds);
             if (shipments.Count == 0)
             {
                 if (debugInfoEnabled)

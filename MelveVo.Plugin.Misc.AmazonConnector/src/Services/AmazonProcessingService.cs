@@ -183,7 +183,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     fromAddress = _customerSettings.NotificationFromAddress;
                 }
 
-                var debugMessage = System.Uri.EscapeDataString($"{message}\n##ZENDATRA##").Replace("%0A", "<br />").ToString();
+                var debugMessage = Uri.EscapeDataString($"{message}\n##ZENDATRA##").Replace("%0A", "<br />");
 
                 var note = new OrderNote()
                 {
@@ -219,7 +219,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
         private AmazonConnection GetAmazonConnection(AmazonSettings amazonSettings)
         {
-            var amazonCredential = new FikaAmazonAPI.AmazonCredential
+            var amazonCredential = new AmazonCredential
             {
                 AccessKey = amazonSettings.AccessKey,
                 SecretKey = amazonSettings.SecretKey,
@@ -230,7 +230,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 RefreshToken = amazonSettings.RefreshToken,
 
                 MarketPlace = MarketPlace.GetMarketPlaceByID(amazonSettings.MarketPlaceIds),
-                Environment = amazonSettings.UseSandbox == true
+                Environment = amazonSettings.UseSandbox
                 ? FikaAmazonAPI.Utils.Constants.Environments.Sandbox : FikaAmazonAPI.Utils.Constants.Environments.Production
             };
 
@@ -272,7 +272,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                 await DebugInfoLog(string.Format("Starting to Clear Old Orders for {0}", store.Name));
             }
 
-            var bulkEndDate = DateTime.UtcNow.AddDays(-30);
+            var bulkEndDate = DateTime.UtcNow.AddDays(-ErrorCleanUpDays);
             var userMessage = "Set by Amazon Connector Cache Cleanup - Over 30 days old.";
 
             try
@@ -293,7 +293,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                     foreach (var o in orders)
                     {
-                        var order = await _orderService.GetOrderByIdAsync((int)o.OrderId);
+                        var order = await _orderService.GetOrderByIdAsync(o.OrderId);
 
                         if (order == null)
                         {
@@ -447,7 +447,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
         {
             (Product Product, ProductAttributeCombination Combination) = (null, null);
 
-            var simpleTitle = await System.Threading.Tasks.Task.Run(() => AmazonProcessingHelper.SimpleProductName(amazonOrderItem.Title));
+            var simpleTitle = AmazonProcessingHelper.SimpleProductName(amazonOrderItem.Title);
 
             if (simpleTitle == "")
             {
@@ -685,17 +685,12 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
         {
             #region Sync Orders
 
-            bool resultOrders = false;
-
             try
             {
                 await DoWork();
-                resultOrders = true;
             }
             catch (Exception ex)
             {
-                resultOrders = false;
-
                 if (_zendatraLogger is not null)
                 {
                     await _zendatraLogger.LogAsync($"Error Fetching Amazon Order Data", ex);
