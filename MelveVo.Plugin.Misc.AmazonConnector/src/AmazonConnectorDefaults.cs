@@ -17,11 +17,11 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
         /// <summary>
         /// Order sync task
         /// </summary>
-        public static string Task1Type => typeof(AmazonConnectorTask).FullName;
+        public static string SyncTaskType => typeof(AmazonConnectorTask).FullName;
 
         /// <summary>
         /// PII clean-up task
         /// </summary>
-        public static string Task2Type => typeof(AmazonCleanUpTask).FullName;
+        public static string CleanUpTaskType => typeof(AmazonCleanUpTask).FullName;
     }
 }

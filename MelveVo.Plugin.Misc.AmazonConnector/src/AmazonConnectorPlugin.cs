@@ -77,7 +77,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
                 MarketPlaceIds = MarketPlace.US.ID,
                 SerialNumber = string.Empty,
                 showDebugInfo = false,
-                Version = 303,
+                Version = PluginLog.Version,
                 VirtualEmailAddress = "store@YourStore.com",
                 NewProduct = NewProductAdjustment.CreateNew,
                 LastUpdated = DateTime.UtcNow
@@ -87,28 +87,28 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
 
             //schedule task
-            var imporTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task1Type);
-            if (imporTask == null)
+            var syncTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.SyncTaskType);
+            if (syncTask == null)
             {
                 await scheduleTaskService.InsertTaskAsync(new ScheduleTask
                 {
                     Name = "Amazon Sync",
                     Seconds = 3600,
-                    Type = AmazonConnectorDefaults.Task1Type,
+                    Type = AmazonConnectorDefaults.SyncTaskType,
                     Enabled = true,
                     StopOnError = false,
                 });
             }
 
             //schedule task
-            var cleanTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task2Type);
-            if (cleanTask == null)
+            var cleanUpTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.CleanUpTaskType);
+            if (cleanUpTask == null)
             {
                 await scheduleTaskService.InsertTaskAsync(new ScheduleTask
                 {
                     Name = "Amazon PII Cleanup",
                     Seconds = 3600,
-                    Type = AmazonConnectorDefaults.Task2Type,
+                    Type = AmazonConnectorDefaults.CleanUpTaskType,
                     Enabled = true,
                     StopOnError = false,
                 });
@@ -117,16 +117,16 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             await InsertPriceQuantityTaskAsync(scheduleTaskService);
 
             //delete old task
-            var OldScheduleTask1 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
-            if (OldScheduleTask1 != null)
+            var oldSyncTask = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
+            if (oldSyncTask != null)
             {
-                await scheduleTaskService.DeleteTaskAsync(OldScheduleTask1);
+                await scheduleTaskService.DeleteTaskAsync(oldSyncTask);
             }
 
-            var OldScheduleTask2 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
-            if (OldScheduleTask2 != null)
+            var oldCleanUpTask = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
+            if (oldCleanUpTask != null)
             {
-                await scheduleTaskService.DeleteTaskAsync(OldScheduleTask2);
+                await scheduleTaskService.DeleteTaskAsync(oldCleanUpTask);
             }
 
             //register
@@ -151,36 +151,36 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
 
             //schedule task - unregister
-            var remove1 = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task1Type);
-            if (remove1 != null)
+            var syncTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.SyncTaskType);
+            if (syncTask != null)
             {
-                await scheduleTaskService.DeleteTaskAsync(remove1);
+                await scheduleTaskService.DeleteTaskAsync(syncTask);
             }
 
             //schedule task - unregister
-            var remove2 = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task2Type);
-            if (remove2 != null)
+            var cleanUpTask = await scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.CleanUpTaskType);
+            if (cleanUpTask != null)
             {
-                await scheduleTaskService.DeleteTaskAsync(remove2);
+                await scheduleTaskService.DeleteTaskAsync(cleanUpTask);
             }
 
             //schedule task - unregister
-            var remove3 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
-            if (remove3 != null)
+            var oldSyncTask = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
+            if (oldSyncTask != null)
             {
-                await scheduleTaskService.DeleteTaskAsync(remove3);
+                await scheduleTaskService.DeleteTaskAsync(oldSyncTask);
             }
 
-            var remove4 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
-            if (remove4 != null)
+            var oldCleanUpTask = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
+            if (oldCleanUpTask != null)
             {
-                await scheduleTaskService.DeleteTaskAsync(remove4);
+                await scheduleTaskService.DeleteTaskAsync(oldCleanUpTask);
             }
 
-            var remove5 = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName);
-            if (remove5 != null)
+            var priceQuantityTask = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName);
+            if (priceQuantityTask != null)
             {
-                await scheduleTaskService.DeleteTaskAsync(remove5);
+                await scheduleTaskService.DeleteTaskAsync(priceQuantityTask);
             }
 
 
@@ -208,45 +208,45 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             var settingService = EngineContext.Current.Resolve<ISettingService>();
             var scheduleTaskService = EngineContext.Current.Resolve<IScheduleTaskService>();
 
-            var oldTask1 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
-            if (oldTask1 != null)
+            var oldSyncTask = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.AmazonConnectorTask");
+            if (oldSyncTask != null)
             {
-                var newTask1 = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonConnectorTask).FullName);
+                var newSyncTask = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonConnectorTask).FullName);
 
-                if (newTask1 == null)
+                if (newSyncTask == null)
                 {
-                    oldTask1.Type = typeof(AmazonConnectorTask).FullName;
-                    await scheduleTaskService.UpdateTaskAsync(oldTask1);
+                    oldSyncTask.Type = typeof(AmazonConnectorTask).FullName;
+                    await scheduleTaskService.UpdateTaskAsync(oldSyncTask);
                 }
                 else
                 {
-                    await scheduleTaskService.DeleteTaskAsync(oldTask1);
+                    await scheduleTaskService.DeleteTaskAsync(oldSyncTask);
                 }
             }
 
-            var oldTask2 = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
-            if (oldTask2 != null)
+            var oldCleanUpTask = await scheduleTaskService.GetTaskByTypeAsync("MelveVo.Plugin.Payment.AmazonConnector.CleanUpTask");
+            if (oldCleanUpTask != null)
             {
-                var newTask2 = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonCleanUpTask).FullName);
+                var newCleanUpTask = await scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonCleanUpTask).FullName);
 
-                if (newTask2 == null)
+                if (newCleanUpTask == null)
                 {
-                    oldTask2.Type = typeof(AmazonCleanUpTask).FullName;
-                    await scheduleTaskService.UpdateTaskAsync(oldTask2);
+                    oldCleanUpTask.Type = typeof(AmazonCleanUpTask).FullName;
+                    await scheduleTaskService.UpdateTaskAsync(oldCleanUpTask);
                 }
                 else
                 {
-                    await scheduleTaskService.DeleteTaskAsync(oldTask2);
+                    await scheduleTaskService.DeleteTaskAsync(oldCleanUpTask);
                 }
             }
 
             await InsertPriceQuantityTaskAsync(scheduleTaskService);
 
-            var awsSettings = EngineContext.Current.Resolve<AmazonSettings>();
-            if (awsSettings.Version < 303)
+            var amazonSettings = EngineContext.Current.Resolve<AmazonSettings>();
+            if (amazonSettings.Version < PluginLog.Version)
             {
-                awsSettings.Version = 303;
-                await settingService.SaveSettingAsync(awsSettings);
+                amazonSettings.Version = PluginLog.Version;
+                await settingService.SaveSettingAsync(amazonSettings);
 
                 //locales
                 await InstallLocaleResources.UpdateAsync();

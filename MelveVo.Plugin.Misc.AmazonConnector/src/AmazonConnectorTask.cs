@@ -24,22 +24,22 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
         {
             try
             {
-                var _pluginDescriptor = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(PluginLog.SystemName);
-                if (_pluginDescriptor == null || !_pluginDescriptor.Installed)
+                var pluginDescriptor = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(PluginLog.SystemName);
+                if (pluginDescriptor == null || !pluginDescriptor.Installed)
                 {
                     return;
                 }
 
-                var marketPlaceService = EngineContext.Current.Resolve<IAmazonProcessingService>();
-                var awsSettings = EngineContext.Current.Resolve<AmazonSettings>();
-                if (awsSettings.Enabled)
+                var amazonProcessingService = EngineContext.Current.Resolve<IAmazonProcessingService>();
+                var amazonSettings = EngineContext.Current.Resolve<AmazonSettings>();
+                if (amazonSettings.Enabled)
                 {
-                    await marketPlaceService.SyncAsync();
+                    await amazonProcessingService.SyncAsync();
                 }
 
-                if (awsSettings.AccessPersonallyIdentifiableInformation)
+                if (amazonSettings.AccessPersonallyIdentifiableInformation)
                 {
-                    await marketPlaceService.DeleteOldPIIAsync();
+                    await amazonProcessingService.DeleteOldPIIAsync();
                 }
             }
             catch (Exception ex)

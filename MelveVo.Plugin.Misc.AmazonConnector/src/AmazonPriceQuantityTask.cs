@@ -26,9 +26,8 @@ public class AmazonPriceQuantityTask : IScheduleTask
     {
         try
         {
-            var (pluginSystemName, loadPluginsMode) = (PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
-            var instance = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(pluginSystemName, loadPluginsMode);
-            if (instance is null || !instance.Installed)
+            var pluginDescriptor = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
+            if (pluginDescriptor is null || !pluginDescriptor.Installed)
                 return;
 
             if (EngineContext.Current.Resolve<AmazonSettings>().Enabled)
@@ -39,8 +38,7 @@ public class AmazonPriceQuantityTask : IScheduleTask
         }
         catch (Exception exc)
         {
-            var _logger = EngineContext.Current.Resolve<ILogger>();
-            await _logger.ErrorAsync(Obfuscation.StringResource("", 61309), exc);
+            await EngineContext.Current.Resolve<ILogger>().ErrorAsync(Obfuscation.StringResource("", 61309), exc);
         }
     }
 

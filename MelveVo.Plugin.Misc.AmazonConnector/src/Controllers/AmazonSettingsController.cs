@@ -37,7 +37,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
         private readonly IScheduleTaskRunner _scheduleTaskRunner;
         private readonly TestDataPlugin _pluginSettings;
 
-        private bool _eventsEnabled;
+        private bool _debugInfoEnabled;
         private readonly ZENDATRALogger _logger;
         #endregion
         
@@ -61,8 +61,8 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
             _permissionService = permissionService;
             _storeContext = storeContext;
             _scheduleTaskRunner = taskRunner;
-            _eventsEnabled = pluginSettings.showDebugInfo;
-            _logger = new ZENDATRALogger(_eventsEnabled);
+            _debugInfoEnabled = pluginSettings.showDebugInfo;
+            _logger = new ZENDATRALogger(_debugInfoEnabled);
             _pluginSettings = new TestDataPlugin();
         }
         #endregion
@@ -77,7 +77,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
             _notificationService.SuccessNotification(message, persistForTheNextRequest);
         }
 
-        private string GetResource(string key)
+        private string GetViewName(string key)
         {
             return AmazonConnectorDefaults.SystemName + key + ".Fields";
         }
@@ -124,7 +124,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
                 });
             }
 
-            Dictionary<string, string> marketPalce = new Dictionary<string, string>()
+            Dictionary<string, string> marketPlaces = new Dictionary<string, string>()
             {
                 {"Australia","AN1VRQENFRJN5"},
                 {"Canada","A2EUQ1WTGCTBG2"},
@@ -147,7 +147,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
                 {"Sweden","A2NODRKZP88ZB9"}
             };
 
-            foreach (KeyValuePair<string, string> item in marketPalce)
+            foreach (KeyValuePair<string, string> item in marketPlaces)
             {
                 model.MarketPlaceValues.Add(new SelectListItem()
                 {
@@ -187,7 +187,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
             }
             await PrepareToViewAsync();
 
-            return View(GetResource("Configure"), model);
+            return View(GetViewName("Configure"), model);
         }
 
         [HttpPost]
@@ -288,7 +288,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
                 if (taskid == 0)
                     scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(typeof(AmazonPriceQuantityTask).FullName);
                 if (taskid == 1)
-                    scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.Task1Type);
+                    scheduleTask = await _scheduleTaskService.GetTaskByTypeAsync(AmazonConnectorDefaults.SyncTaskType);
 
                 if (scheduleTask == null)
                     throw new Exception("Schedule task cannot be loaded");
@@ -339,7 +339,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
                     return Json(new
                     {
                         success = true,
-                        respons = string.Format("Done")
+                        respons = "Done"
                     });
                 }
                 catch (Exception ex)
@@ -355,7 +355,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
             return Json(new
             {
                 success = false,
-                respons = string.Format("ASIN can't be null! Please enter ASIN")
+                respons = "ASIN can't be null! Please enter ASIN"
             });
         }
 
@@ -373,7 +373,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Controllers
             return Json(new
             {
                 success = true,
-                respons = string.Format("Done")
+                respons = "Done"
             });
         }
         #endregion
