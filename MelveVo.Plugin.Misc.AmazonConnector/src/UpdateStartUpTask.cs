@@ -51,11 +51,11 @@ namespace MelveVo.Plugin.Misc.AmazonConnector
             }
 
             var settings = EngineContext.Current.Resolve<AmazonSettings>();
-            if (settings.Version < 303)
+            if (settings.Version < PluginLog.Version)
             {
                 connectorContext.UpdateInstallationScript(settings.Version);
 
-                settings.Version = 303;
+                settings.Version = PluginLog.Version;
                 settingService.SaveSetting(settings);
 
                 scheduleTask = scheduleTaskService.GetTaskByType("Nop.Plugin.Misc.ZENDATRAAmazonConnector.Services.KeepAliveScheduleTask");

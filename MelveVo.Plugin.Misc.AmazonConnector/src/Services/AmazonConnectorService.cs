@@ -52,7 +52,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             _storeService = storeService;
         }
         #endregion
-        #region AmazonCategoryMap methods
+        #region ASIN methods
         /// <summary>
         /// Get product by ASIN
         /// </summary>
@@ -172,10 +172,6 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             {
                 await _amazonShipmentMapRepository.InsertAsync(amazonShipment);
             }
-            else
-            {
-                amazonShipment = tempShipment;
-            }
 
         }
         #endregion
@@ -211,10 +207,6 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             if (tempPriceQuantity == null)
             {
                 await _amazonPriceQuantityMapRepository.InsertAsync(amazonPriceQuantity);
-            }
-            else
-            {
-                amazonPriceQuantity = tempPriceQuantity;
             }
         }
         #endregion

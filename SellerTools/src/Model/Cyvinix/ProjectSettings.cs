@@ -28,7 +28,6 @@ public class ProjectSettings
         // value.
         this.Created = DateTime.Now;
         OpenAiKey = "";
-        OpenAiModel = "";
         OpenAiModel = "gpt-4o";
         OpenAiPresencePenalty = 0.0;
         OpenAiFrequencyPenalty = 0.0;
