@@ -1,4 +1,6 @@
 using Nop.Core.Domain.Catalog;
+using Nop.Core.Infrastructure;
+using Nop.Data;
 using Nop.Services.Catalog;
 using System.Linq;
 using System.Threading.Tasks;
@@ -19,7 +21,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Extensions
 
             manufacturerPartNumber = manufacturerPartNumber.Trim();
 
-            var query = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<ProductAttributeCombination>>().Table.OrderBy(o => o.Id);
+            var query = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>().Table.OrderBy(o => o.Id);
             return await query.FirstOrDefaultAsync(f => f.ManufacturerPartNumber == manufacturerPartNumber);
         }
 
@@ -31,7 +33,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Extensions
 
             gtin = gtin.Trim();
 
-            var query = Nop.Core.Infrastructure.EngineContext.Current.Resolve<Nop.Data.IRepository<ProductAttributeCombination>>().Table.OrderBy(o => o.Id);
+            var query = EngineContext.Current.Resolve<IRepository<ProductAttributeCombination>>().Table.OrderBy(o => o.Id);
             return await query.FirstOrDefaultAsync(f => f.Gtin == gtin);
         }
 

@@ -108,7 +108,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
                     var nameParts = firstName.Split(" ",
                         StringSplitOptions.RemoveEmptyEntries);
 
-                    if (nameParts.Count() == 2)
+                    if (nameParts.Length == 2)
                     {
                         firstName = nameParts[0];
                         lastName = nameParts[1];
@@ -236,7 +236,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             if (!string.IsNullOrWhiteSpace(processAmazonRequest.AmazonOrder.ShipServiceLevel))
             {
-                order.ShippingMethodName = $"{processAmazonRequest.AmazonOrder.ShipServiceLevel}";
+                order.ShippingMethodName = processAmazonRequest.AmazonOrder.ShipServiceLevel;
                 order.ShippingRateComputationMethodSystemName = AmazonConnectorDefaults.SystemName;
             }
             else

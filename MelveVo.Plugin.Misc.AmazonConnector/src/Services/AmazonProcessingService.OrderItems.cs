@@ -51,7 +51,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
         #endregion
 
-        #region Utillites
+        #region Utilities
 
         private async Task LogMessageAsync(string message)
         {

@@ -396,9 +396,9 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             await _customerService.InsertCustomerAsync(customer);
 
-            foreach (var sm in await _customerService.GetCustomerRolesAsync(customer))
+            foreach (var customerRole in await _customerService.GetCustomerRolesAsync(customer))
             {
-                await _customerService.RemoveCustomerRoleMappingAsync(customer, await _customerService.GetCustomerRoleBySystemNameAsync(sm.SystemName));
+                await _customerService.RemoveCustomerRoleMappingAsync(customer, await _customerService.GetCustomerRoleBySystemNameAsync(customerRole.SystemName));
             }
 
             var customerRegistrationRole = (await _customerService.GetAllCustomerRolesAsync()).FirstOrDefault(cr => cr.SystemName == NopCustomerDefaults.GuestsRoleName);
