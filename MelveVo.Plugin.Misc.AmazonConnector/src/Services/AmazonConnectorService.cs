@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
     public class AmazonConnectorService: IAmazonConnectorService
     {
         #region Ctor
-        private const int UPDATEPRICEQUANTITY = 3000;
+        private const int PriceQuantityBatchSize = 3000;
         private readonly IRepository<AmazonASIN> _amazonASINMapRepository;
         private readonly IRepository<AmazonShipment> _amazonShipmentMapRepository;
         private readonly IRepository<AmazonPriceQuantity> _amazonPriceQuantityMapRepository;
@@ -31,7 +31,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
         /// <summary>
         /// Ctor
         /// </summary>
-        public AmazonConnectorService(IRepository<AmazonASIN> amazonASINmaprepository,
+        public AmazonConnectorService(IRepository<AmazonASIN> amazonASINMapRepository,
             IRepository<AmazonShipment> amazonShipmentMapRepository,
             IRepository<AmazonPriceQuantity> amazonPriceQuantityMapRepository,
             IRepository<AmazonPII> amazonPIIMapRepository, 
@@ -41,7 +41,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             ISettingService settingService,
             IStoreService storeService)
         {
-            _amazonASINMapRepository = amazonASINmaprepository;
+            _amazonASINMapRepository = amazonASINMapRepository;
             _amazonShipmentMapRepository = amazonShipmentMapRepository;
             _amazonPriceQuantityMapRepository = amazonPriceQuantityMapRepository;
             _amazonPIIMapRepository = amazonPIIMapRepository;
@@ -181,7 +181,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
         /// </summary>
         public virtual async Task<IList<AmazonPriceQuantity>> GetAmazonPriceQuantitiesAsync()
         {
-            return await _amazonPriceQuantityMapRepository.Table.Take(UPDATEPRICEQUANTITY).ToListAsync();
+            return await _amazonPriceQuantityMapRepository.Table.Take(PriceQuantityBatchSize).ToListAsync();
         }
         /// <summary>
         /// Deletes an amazon price Quantity

@@ -175,7 +175,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
                 if (debugInfoEnabled) await LogMessageAsync($"Using email address {emailAddress}");
 
-                Nop.Core.Domain.Customers.Customer? nopCustomer;
+                Customer? nopCustomer;
 
                 if (settings.UseOneCustomerForAllOrders)
                 {

@@ -1,4 +1,5 @@
 using FikaAmazonAPI.Utils;
+using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Stores;
 using System;
@@ -42,7 +43,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             if (debugInfoEnabled)
             {
-                await _logger.InsertLogAsync(Nop.Core.Domain.Logging.LogLevel.Information, $"InsertTracks storeId:{store.Id} lastupdated:{amazonSettings.LastUpdated} shipmentIds:{string.Join(",", shipmentIds)}");
+                await _logger.InsertLogAsync(LogLevel.Information, $"InsertTracks storeId:{store.Id} lastupdated:{amazonSettings.LastUpdated} shipmentIds:{string.Join(",", shipmentIds)}");
             }
 
             var shipments = await _shipmentService.GetShipmentsByIdsAsync(shipmentIds);
@@ -50,7 +51,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
             {
                 if (debugInfoEnabled)
                 {
-                    await _logger.InsertLogAsync(Nop.Core.Domain.Logging.LogLevel.Information, "Not found shipments to process!");
+                    await _logger.InsertLogAsync(LogLevel.Information, "Not found shipments to process!");
                 }
 
                 foreach (var shipment in amazonShipments)
@@ -117,7 +118,7 @@ namespace MelveVo.Plugin.Misc.AmazonConnector.Services
 
             if (debugInfoEnabled)
             {
-                await _logger.InsertLogAsync(Nop.Core.Domain.Logging.LogLevel.Information, flatfilesource.ToString());
+                await _logger.InsertLogAsync(LogLevel.Information, flatfilesource.ToString());
             }
 
             if (fileOrders.Count == 0)
